@@ -165,7 +165,7 @@ namespace EVVETIA.GEN.Tools
             {
                 if (bActivateBeep)
                 {
-                    SymelorSound.Beep(50, 200);
+                    mySpeaker.Beep(50, 200);
                 }
 
                 // An empty message is logged as "None" so that the custom-message section is never
@@ -218,7 +218,7 @@ namespace EVVETIA.GEN.Tools
             {
                 if (bActivateBeep)
                 {
-                    SymelorSound.Beep(50, 200);
+                    mySpeaker.Beep(50, 200);
                 }
 
                 if (bUpperCase)

@@ -1,0 +1,73 @@
+using System;
+using Xunit;
+
+namespace EVVETIA.GEN.Tools.Tests
+{
+    public class CryptoServicesTests
+    {
+        static SYMELOR_NETCryptoServices NewTripleDes(bool utf8)
+        {
+            SYMELOR_NETCryptoServices crypto = new SYMELOR_NETCryptoServices();
+            crypto.EncryptMode = eEncryptMode.TRIPLEDES;
+            crypto.UseUTF8 = utf8;
+            crypto.DESKey1 = new byte[] { 1, 2, 3, 4, 5, 6, 7, 8 };
+            crypto.DESKey2 = new byte[] { 9, 10, 11, 12, 13, 14, 15, 16 };
+            crypto.DESKey3 = new byte[] { 17, 18, 19, 20, 21, 22, 23, 24 };
+            return crypto;
+        }
+
+        static string RoundTrip(string text, bool utf8)
+        {
+            SYMELOR_NETCryptoServices crypto = NewTripleDes(utf8);
+            crypto.IncomingData = text;
+            Assert.True(crypto.Encrypt());
+            Assert.Equal("Success", crypto.StatusMessage);
+            byte[] cipher = Convert.FromBase64String(crypto.OutgoingDataString);
+            Assert.Equal(crypto.OutgoingDataArray, cipher);
+            Assert.Equal(0, cipher.Length % 8);
+
+            SYMELOR_NETCryptoServices decrypt = NewTripleDes(utf8);
+            decrypt.IncomingData = crypto.OutgoingDataString;
+            decrypt.TestInputToDecrypt = cipher;
+            Assert.True(decrypt.Decrypt());
+            return decrypt.OutgoingDataString;
+        }
+
+        [Fact]
+        public void EncryptThenDecryptGivesTheTextBack()
+        {
+            Assert.Equal("Hello, 3DES", RoundTrip("Hello, 3DES", false));
+        }
+
+        [Fact]
+        public void Utf8KeepsWhatAsciiLoses()
+        {
+            Assert.Equal("Grüße €", RoundTrip("Grüße €", true));
+            Assert.Equal("Gr??e ?", RoundTrip("Grüße €", false));
+        }
+
+        [Fact]
+        public void KeysMustBeEightBytes()
+        {
+            SYMELOR_NETCryptoServices crypto = new SYMELOR_NETCryptoServices();
+            Assert.Equal("DESKey1 value must be 8 bytes long.", Assert.Throws<Exception>(() => crypto.DESKey1 = new byte[7]).Message);
+            Assert.Equal("DESKey2 value must be 8 bytes long.", Assert.Throws<Exception>(() => crypto.DESKey2 = new byte[9]).Message);
+            Assert.Equal("DESKey3 value must be 8 bytes long.", Assert.Throws<Exception>(() => crypto.DESKey3 = new byte[16]).Message);
+        }
+
+        [Fact]
+        public void NoModeOrNoInputFails()
+        {
+            SYMELOR_NETCryptoServices crypto = NewTripleDes(false);
+            crypto.EncryptMode = eEncryptMode.None;
+            crypto.IncomingData = "text";
+            Assert.False(crypto.Encrypt());
+
+            // Decrypt without TestInputToDecrypt reports the failure in StatusMessage.
+            SYMELOR_NETCryptoServices decrypt = NewTripleDes(false);
+            decrypt.IncomingData = "text";
+            Assert.False(decrypt.Decrypt());
+            Assert.Contains("DecryptData_3DES()", decrypt.StatusMessage);
+        }
+    }
+}
