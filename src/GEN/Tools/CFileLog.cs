@@ -68,15 +68,16 @@ namespace EVVETIA.GEN.Tools
             CreateLogFiles(resetLog);
         }
 
-        /// <summary>
-        /// Only filename1 gets the base directory prefix; filename2 is left as it was given.
-        /// </summary>
         private void CreateLogFiles(bool resetLog = false)
         {
             // initialize the log file
             if (!filename1.StartsWith(basedir))
             {
                 filename1 = basedir + filename1;
+            }
+            if (!filename2.StartsWith(basedir))
+            {
+                filename2 = basedir + filename2;
             }
 
             if (resetLog)
