@@ -62,7 +62,7 @@ namespace EVVETIA.GEN.Tools.Tests
         public void FactoryHandsOutTheAdapterItWasGiven()
         {
             // A fresh application domain has no adapter until Initialize runs.
-            AppDomain fresh = AppDomain.CreateDomain("fresh", null, AppDomain.CurrentDomain.SetupInformation);
+            AppDomain fresh = Host.NewDomain("");
             fresh.DoCallBack(() => AppDomain.CurrentDomain.SetData("logger", LoggingFactory.GetLogger()));
             Assert.Null(fresh.GetData("logger"));
             AppDomain.Unload(fresh);
