@@ -39,6 +39,12 @@ namespace EVVETIA.GEN.Tools.Example
 
             Console.WriteLine("--- example.log ---");
             Console.Write(File.ReadAllText(AppDomain.CurrentDomain.BaseDirectory + "example.log"));
+
+            // Spoken and beep feedback: on Mono the stand-ins in stubs/ print what they would play.
+            CAudioFeedback audio = new CAudioFeedback();
+            audio.Play("three messages logged");
+            mySpeaker.Beep(880, 300);
+            audio.Dispose();
         }
     }
 }
