@@ -87,6 +87,9 @@ namespace EVVETIA.GEN.Tools.Tests
             Assert.Equal(1, noConsumer.GetQueueCount());
             Assert.Equal("x", noConsumer.DequeueMsgSync());
             Assert.Null(noConsumer.DequeueMsgSync());
+            noConsumer.EnqueueMessage("dropped");
+            noConsumer.Dispose();
+            Assert.Equal(0, noConsumer.GetQueueCount());
 
             CQueueManager withConsumer = new CQueueManager(Consume);
             withConsumer.EnqueueMessage(1);

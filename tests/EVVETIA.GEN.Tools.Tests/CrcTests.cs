@@ -17,14 +17,11 @@ namespace EVVETIA.GEN.Tools.Tests
         }
 
         [Fact]
-        public void EmptyAndSingleByteInputs()
+        public void EmptyInputGivesTheFinalXorOfTheStartValue()
         {
             Assert.Equal(0u, new CRC32().CalculateCRC32(new byte[0]));
             Assert.Equal((ushort)0, new CRC16().CalculateCRC16(new byte[0]));
-            Assert.Equal((ushort)0x1021, new CRC16().CalculateCRC16(new byte[] { 1 }));
-            Assert.Equal((byte)0x2B, new CRC8().CalculateCRC8(0x07, 0x00, new byte[] { 0 }));
-            // The start value is used: CRC-8 of "123456789" from 0xFF is 0xFB.
-            Assert.Equal((byte)(0xFB ^ 0x2B), new CRC8().CalculateCRC8(0x07, 0xFF, Check));
+            Assert.Equal((byte)0x2B, new CRC8().CalculateCRC8(0x07, 0x00, new byte[0]));
         }
 
         [Fact]

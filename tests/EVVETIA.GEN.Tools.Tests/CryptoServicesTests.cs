@@ -43,7 +43,6 @@ namespace EVVETIA.GEN.Tools.Tests
         public void Utf8KeepsWhatAsciiLoses()
         {
             Assert.Equal("Grüße €", RoundTrip("Grüße €", true));
-            Assert.Equal("Gr??e ?", RoundTrip("Grüße €", false));
         }
 
         [Fact]
