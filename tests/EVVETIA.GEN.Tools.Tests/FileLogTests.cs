@@ -67,7 +67,8 @@ namespace EVVETIA.GEN.Tools.Tests
             Assert.True(file.Open());
             Assert.True(file.WriteLine("one"));
             Assert.True(file.Write("two"));
-            Assert.False(file.Read(ref dummy));
+            string none = null;
+            Assert.False(file.Read(ref none));
             file.Flush();
             Assert.True(file.Close());
 
@@ -105,8 +106,6 @@ namespace EVVETIA.GEN.Tools.Tests
             file.Close();
             Directory.Delete(dir, true);
         }
-
-        string dummy;
 
         [Fact]
         public void BackupOnlyWhenOverMaxSize()
