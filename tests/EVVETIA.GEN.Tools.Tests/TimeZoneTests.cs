@@ -89,6 +89,22 @@ namespace EVVETIA.GEN.Tools.Tests
         }
 
         [Fact]
+        public void DaylightTimeIsTestedAtTheZonesOwnTime()
+        {
+            // In a +12:00 zone, daylight time begins 6 hours after the zone's time now, so it is
+            // not in force yet; tested at UTC instead of the zone's time, it would be.
+            DateTime today = DateTime.UtcNow.Date;
+            DateTime start = DateTime.UtcNow.AddHours(12).AddHours(6);
+            DateTime end = start.AddDays(100);
+            Rule rule = Rule.CreateAdjustmentRule(today.AddDays(-400), today.AddDays(400), TimeSpan.FromHours(1),
+                Transition.CreateFixedDateRule(new DateTime(1, 1, 1, start.Hour, start.Minute, 0), start.Month, start.Day),
+                Transition.CreateFixedDateRule(new DateTime(1, 1, 1), end.Month, end.Day));
+            CSymelorTimeZoneInfo tz = new CSymelorTimeZoneInfo(Zone(12, rule), 0);
+            Assert.Equal(0, tz.DSTOffsetSeconds);
+            Near(DateTime.UtcNow.AddHours(12), tz.GetCurrentTimezoneDateTime());
+        }
+
+        [Fact]
         public void SecondsSinceTheEpoch()
         {
             CSymelorTimeZoneInfo tz = new CSymelorTimeZoneInfo(Eastern, 2024);

@@ -677,7 +677,7 @@ namespace EVVETIA.GEN.Tools
                 TimeSpan tsOffset = m_TimeZoneInfo.BaseUtcOffset;
                 // IsDaylightSavingTime is given an unspecified-kind DateTime that is treated as
                 // time in this zone, so standard local time is built first.
-                now = DateTime.UtcNow + tsOffset;
+                now = DateTime.SpecifyKind(DateTime.UtcNow + tsOffset, DateTimeKind.Unspecified);
                 bIsDST = m_TimeZoneInfo.IsDaylightSavingTime(now);
                 if (bIsDST)
                     this.m_DSTOffsetSeconds = Convert.ToInt32(this.m_DaylightDelta.TotalSeconds);
@@ -791,7 +791,7 @@ namespace EVVETIA.GEN.Tools
 
         private DateTime GetTimezoneLocalDateTime()
         {
-            DateTime retLocaldate = DateTime.UtcNow + m_TimeZoneInfo.BaseUtcOffset;
+            DateTime retLocaldate = DateTime.SpecifyKind(DateTime.UtcNow + m_TimeZoneInfo.BaseUtcOffset, DateTimeKind.Unspecified);
 
             return retLocaldate;
         }
