@@ -43,6 +43,29 @@ namespace EVVETIA.GEN.Tools.Tests
             Assert.False(CTimeoutWatcher.RemoveWatch(105));
         }
 
+        void FailOrRearm(uint number, object userObject)
+        {
+            lock (expired) expired.Add(number + ":" + userObject);
+            if (number == 301) throw new System.InvalidOperationException("consumer failed");
+            if (number == 302) CTimeoutWatcher.AddWatch(1, CTimeoutWatcher.eGranularity.Seconds, 303, "again");
+        }
+
+        [Fact]
+        public void WatcherRestartsAfterDisposeAndOutlivesItsCallbacks()
+        {
+            // A disposed watcher starts again; a callback that throws, or that adds a watch, does
+            // not stop it.
+            LogMessages log = null;
+            CTimeoutWatcher.Dispose();
+            CTimeoutWatcher.Granularity = CTimeoutWatcher.eGranularity.Seconds;
+            CTimeoutWatcher.InitWatch(FailOrRearm, ref log);
+            CTimeoutWatcher.AddWatch(1, 301, "throws");
+            CTimeoutWatcher.AddWatch(1, 302, "rearms");
+            Assert.True(Wait.Until(() => { lock (expired) return expired.Contains("303:again"); }, 10000));
+            Assert.Equal(new[] { "301:throws", "302:rearms", "303:again" }, expired);
+            CTimeoutWatcher.Dispose();
+        }
+
         [Fact]
         public void RemoveWatchTakesOneEntryOfANumber()
         {

@@ -141,11 +141,10 @@ namespace EVVETIA.GEN.Tools
                     else
                     {
                         // Passing null drops every subscriber; an expired watch then makes the
-                        // callback invocation throw, which ends the watcher thread.
+                        // callback invocation throw, which is logged, and the watcher goes on.
                         Instance.MsgConsumerTOCallback = null;
                     }
-                    // Each call starts a new watcher thread and overwrites the stored thread
-                    // reference.
+                    // Each call stops the watcher thread, if any, and starts a new one.
                     Instance.StartWatchingTimeouts();
                 }
             }
@@ -311,6 +310,8 @@ namespace EVVETIA.GEN.Tools
         {
             try
             {
+                StopWatchingTimeouts();
+                bStopThread = false;
                 TimeoutMsgsListThreadID = new Thread(new ThreadStart(WatchTimeOuts));
                 TimeoutMsgsListThreadID.IsBackground = true;
                 TimeoutMsgsListThreadID.Start();
@@ -330,10 +331,10 @@ namespace EVVETIA.GEN.Tools
             {
                 do
                 {
-                    lock (Instance.TimeoutMsgsList)
+                    lock (syncRoot)
                     {
-                        // Both events are taken before the scan, so adds and removals wait until
-                        // this pass has finished.
+                        // The scan holds syncRoot, like AddListMessage and RemoveWatch, and both
+                        // events, so adds and removals wait until this pass has finished.
                         manualWatchListEvent.WaitOne();
                         manualAddListEvent.WaitOne();
                         manualWatchListEvent.Reset();
@@ -355,9 +356,22 @@ namespace EVVETIA.GEN.Tools
                                 continue;
                             }
                             // The entry is removed before the callback runs, so a RemoveWatch made
-                            // from inside the callback cannot find it.
+                            // from inside the callback cannot find it. The events are released
+                            // while the callback runs, so it can add and remove watches itself, and
+                            // a callback that fails is logged without ending this thread.
                             Instance.TimeoutMsgsList.RemoveAt(j);
-                            Instance.MsgConsumerTOCallback(MsgData.RefTransNumber, MsgData.UserObj);
+                            manualAddListEvent.Set();
+                            manualWatchListEvent.Set();
+                            try
+                            {
+                                Instance.MsgConsumerTOCallback(MsgData.RefTransNumber, MsgData.UserObj);
+                            }
+                            catch (Exception ex)
+                            {
+                                if (LogEvent != null) LogEvent.LogError("WatchTimeOuts callback failed: ", ex);
+                            }
+                            manualWatchListEvent.Reset();
+                            manualAddListEvent.Reset();
                             if (Instance.TimeoutMsgsList.Count > j)
                             {
                                 // Removing from an ArrayList invalidates its enumerator, so a new
@@ -367,12 +381,12 @@ namespace EVVETIA.GEN.Tools
                                 bHasNext = myEnumerator.MoveNext();
                             }
                         }
-                        // The events are released before sleeping, so adds and removals can
-                        // proceed during the wait.
+                        // The events and the lock are released before sleeping, so adds and
+                        // removals can proceed during the wait.
                         manualAddListEvent.Set();
                         manualWatchListEvent.Set();
-                        Thread.Sleep(CheckEvery);
                     }
+                    Thread.Sleep(CheckEvery);
                 }
                 while (bStopThread == false);
             }
