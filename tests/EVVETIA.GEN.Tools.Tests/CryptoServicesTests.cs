@@ -1,4 +1,5 @@
 using System;
+using System.IO;
 using Xunit;
 
 namespace EVVETIA.GEN.Tools.Tests
@@ -16,7 +17,8 @@ namespace EVVETIA.GEN.Tools.Tests
             return crypto;
         }
 
-        static string RoundTrip(string text, bool utf8)
+        /// <summary>Decrypts the base64 text that Encrypt gave, or the cipher bytes as test input.</summary>
+        static string RoundTrip(string text, bool utf8, bool testInput = false)
         {
             SYMELOR_NETCryptoServices crypto = NewTripleDes(utf8);
             crypto.IncomingData = text;
@@ -27,8 +29,8 @@ namespace EVVETIA.GEN.Tools.Tests
             Assert.Equal(0, cipher.Length % 8);
 
             SYMELOR_NETCryptoServices decrypt = NewTripleDes(utf8);
-            decrypt.IncomingData = crypto.OutgoingDataString;
-            decrypt.TestInputToDecrypt = cipher;
+            decrypt.IncomingData = testInput ? "not base64, not read" : crypto.OutgoingDataString;
+            if (testInput) decrypt.TestInputToDecrypt = cipher;
             Assert.True(decrypt.Decrypt());
             return decrypt.OutgoingDataString;
         }
@@ -37,6 +39,13 @@ namespace EVVETIA.GEN.Tools.Tests
         public void EncryptThenDecryptGivesTheTextBack()
         {
             Assert.Equal("Hello, 3DES", RoundTrip("Hello, 3DES", false));
+            Assert.Equal("Hello, 3DES", RoundTrip("Hello, 3DES", false, true));
+
+            // The debug file does not get the decrypted text ('H' is 0x48).
+            string debug = File.ReadAllText(AppDomain.CurrentDomain.BaseDirectory + "Debug.txt");
+            string lastDecrypt = debug.Substring(debug.LastIndexOf("Called From: Decrypt Data"));
+            Assert.Contains("outgoingData byte array length: ", lastDecrypt);
+            Assert.DoesNotContain("outgoingData[0] = 0x48", lastDecrypt);
         }
 
         [Fact]
@@ -61,8 +70,12 @@ namespace EVVETIA.GEN.Tools.Tests
             crypto.EncryptMode = eEncryptMode.None;
             crypto.IncomingData = "text";
             Assert.False(crypto.Encrypt());
+            crypto.EncryptMode = eEncryptMode.TRIPLEDES;
+            crypto.IncomingData = "";
+            Assert.False(crypto.Encrypt());
+            Assert.EndsWith("Could not validate attributes", crypto.StatusMessage);
 
-            // Decrypt without TestInputToDecrypt reports the failure in StatusMessage.
+            // Decrypt of IncomingData that is no ciphertext reports the failure in StatusMessage.
             SYMELOR_NETCryptoServices decrypt = NewTripleDes(false);
             decrypt.IncomingData = "text";
             Assert.False(decrypt.Decrypt());

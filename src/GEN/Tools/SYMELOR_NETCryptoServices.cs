@@ -367,7 +367,7 @@ namespace EVVETIA.GEN.Tools
             finally
             {
             }
-            return bValidated = true;
+            return bValidated;
         }
 
 
@@ -544,7 +544,8 @@ namespace EVVETIA.GEN.Tools
             try
             {
 
-                    dataBytes = m_TestInputToDecrypt;
+                    // The test input, when set, is decrypted in place of the base64 IncomingData.
+                    dataBytes = m_TestInputToDecrypt ?? Convert.FromBase64String(m_IncomingData);
 
                 keyBytes = new byte[24];
 
@@ -594,8 +595,9 @@ namespace EVVETIA.GEN.Tools
 
                         /// DEBUG Start of code
 
+                        // As in Encrypt, the fixed test value stands in for the plain text.
                         WriteResultToDebugFile("Decrypt Data", dataBytes,
-                            keyBytes, m_DecryptedDataArray);
+                            keyBytes, m_HardCodedInputValue);
 
                         /// DEBUG End of code
 
