@@ -80,6 +80,7 @@ namespace EVVETIA.GEN.Tools.Tests
 
             file.AccessMode = CLogTextFile.eOpenMode.Read;
             Assert.True(file.Open());
+            Assert.True(file.IsOpen());
             Assert.False(file.Write("x"));
             string line = null;
             file.ReadLine(ref line);
@@ -137,6 +138,14 @@ namespace EVVETIA.GEN.Tools.Tests
             file.Close();
             Assert.Equal("fresh", File.ReadAllText(backups + "sized.txt.bak"));
             Assert.Equal("", File.ReadAllText(dir + "sized.txt"));
+
+            // A backup that cannot move the file over an older one still reopens the log.
+            file.Open();
+            Assert.Throws<IOException>(() => file.Backup(backups));
+            Assert.True(file.IsOpen());
+            file.Write("still logged");
+            file.Close();
+            Assert.Equal("still logged", File.ReadAllText(dir + "sized.txt"));
             Directory.Delete(dir, true);
             Directory.Delete(backups, true);
         }

@@ -106,10 +106,10 @@ namespace EVVETIA.GEN.Tools
             {
                 return;
             }
+            StreamWriter FileObj = null;
             try
             {
                 Monitor.Enter(objLogFileSyncAccess);
-                StreamWriter FileObj;
                 if (activefile == 1)
                 {
                     FileObj = File.AppendText(filename1);
@@ -159,6 +159,8 @@ namespace EVVETIA.GEN.Tools
             }
             finally
             {
+                // Also closes the file when a write failed before the Close above.
+                if (FileObj != null) FileObj.Close();
                 Monitor.Exit(objLogFileSyncAccess);
             }
         }

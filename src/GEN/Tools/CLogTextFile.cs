@@ -57,7 +57,14 @@ namespace EVVETIA.GEN.Tools
         // Close the log file
         ~CLogTextFile()
         {
-            bool bOK = Close();
+            // The streams may have been finalized first; a close that fails then is ignored.
+            try
+            {
+                bool bOK = Close();
+            }
+            catch
+            {
+            }
         }
 
         // Manage the log directory
@@ -244,27 +251,34 @@ namespace EVVETIA.GEN.Tools
             bool bMove = true;
 
             // With a positive limit, the file is moved only when it exceeds the limit. With no
-            // limit, it is always moved. MoveTo throws if the .bak file already exists.
-            if (0 < iMaxFileSize)
+            // limit, it is always moved. MoveTo throws if the .bak file already exists; the log
+            // is reopened all the same.
+            try
             {
-                // Max size of the log is activated
-                if (iMaxFileSize < FileInfoOldLog.Length)
+                if (0 < iMaxFileSize)
                 {
-                    // Change the pointer
-                    FileInfoOldLog.MoveTo(sBackupName);
+                    // Max size of the log is activated
+                    if (iMaxFileSize < FileInfoOldLog.Length)
+                    {
+                        // Change the pointer
+                        FileInfoOldLog.MoveTo(sBackupName);
+                    }
+                    else
+                    {
+                        bMove = false;
+                    }
                 }
                 else
                 {
-                    bMove = false;
+                    FileInfoOldLog.MoveTo(sBackupName);
                 }
             }
-            else
+            finally
             {
-                FileInfoOldLog.MoveTo(sBackupName);
-            }
-            if (bReOpen)
-            {
-                bRes = Open();
+                if (bReOpen)
+                {
+                    bRes = Open();
+                }
             }
 
             return bMove;
@@ -312,9 +326,8 @@ namespace EVVETIA.GEN.Tools
                     }//if(eOpenMode.Write == OpenMode)
                     if (eOpenMode.Read == OpenMode)
                     {
-                        // Read mode does not set bIsLogFileOpen, so IsOpen stays false after a
-                        // read open, and Backup and Open treat the file as closed.
                         LogFileRead = File.OpenText(sFileDirectory + sFileName);
+                        bIsLogFileOpen = true;
                     }//if(eOpenMode.Read == OpenMode)					
                 }
                 catch (Exception e)
