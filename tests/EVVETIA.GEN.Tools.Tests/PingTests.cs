@@ -22,6 +22,18 @@ namespace EVVETIA.GEN.Tools.Tests
             Assert.Equal("Reply from (127.0.0.1)", NewPing().PingHostEx("127.0.0.1", 32, 1, 1000, ref result));
             Assert.Equal(0, result);
             Assert.Equal("Reply from (localhost)", NewPing().PingHost("localhost", 32, 1, 1000));
+
+            // An odd number of data bytes is padded for the checksum, which the host checks.
+            Assert.Equal("Reply from (127.0.0.1)", NewPing().PingHostEx("127.0.0.1", 31, 1, 1000, ref result));
+            Assert.Equal("Reply from (localhost)", NewPing().PingHost("localhost", 31, 1, 1000));
+        }
+
+        [Fact]
+        public void AnIPv6OnlyTargetIsReportedNotSent()
+        {
+            int result = 0;
+            Assert.Equal("No target network protocol found", NewPing().PingHostEx("::1", 32, 1, 1000, ref result));
+            Assert.Equal(-1, result);
         }
 
         [Fact]

@@ -57,15 +57,16 @@ namespace EVVETIA.GEN.Tools {
 				return strPingMsg;
 			}
 
-			// Takes the first resolved address whatever its family, so an IPv6 address can come
-			// first even though the socket below is IPv4.
-			IPEndPoint ipLocalEndPoint = new IPEndPoint(strHostEntry.AddressList[0], 0);
+			// Takes the first IPv4 address, the only family the socket below can reach.
+			IPEndPoint ipLocalEndPoint = null;
+			if (!GetIPEndPoint(strHostEntry, ref ipLocalEndPoint, AddressFamily.InterNetwork)) return "No target network protocol found";
 			EndPoint epRemoteEP = (EndPoint)ipLocalEndPoint;
 
-			// The local entry's first address only seeds the endpoint that ReceiveFrom overwrites
-			// with the sender of each reply.
+			// The local entry's first IPv4 address only seeds the endpoint that ReceiveFrom
+			// overwrites with the sender of each reply.
 			strHostEntry1 = Dns.GetHostEntry(Dns.GetHostName());
-			IPEndPoint ipLocalEndPoint2 = new IPEndPoint(strHostEntry1.AddressList[0], 0);
+			IPEndPoint ipLocalEndPoint2 = null;
+			if (!GetIPEndPoint(strHostEntry1, ref ipLocalEndPoint2, AddressFamily.InterNetwork)) return "No source network protocol found";
 			EndPoint epRemoteEP2 = (EndPoint)ipLocalEndPoint2;
 
 			int iPacketSize = 0;
@@ -85,7 +86,8 @@ namespace EVVETIA.GEN.Tools {
 			// With the usual 32 data bytes the packet is 40 bytes: type 1, code 1, checksum 2,
 			// identifier 2, sequence 2, then the data.
 			iPacketSize = iPingBytes + 8;    // 8 is num bytes in the ICMP header
-			Byte[] bytSend = new Byte[iPacketSize];
+			// One spare zero byte pads an odd-sized packet to whole 16-bit words for the checksum.
+			Byte[] bytSend = new Byte[iPacketSize + 1];
 			int Buffer;
 
 			//Get the Bytes array representing the ICMP packet
@@ -296,7 +298,8 @@ namespace EVVETIA.GEN.Tools {
 			}
 
 			iPacketSize = iPingBytes + 8;    // 8 is num bytes in the ICMP header
-			Byte[] bytSend = new Byte[iPacketSize];
+			// One spare zero byte pads an odd-sized packet to whole 16-bit words for the checksum.
+			Byte[] bytSend = new Byte[iPacketSize + 1];
 			int Buffer;
 
 			//Get the Bytes array representing the ICMP packet
