@@ -1,3 +1,4 @@
+using System.Collections;
 using System.Collections.Generic;
 using System.Threading;
 using Xunit;
@@ -32,8 +33,31 @@ namespace EVVETIA.GEN.Tools.Tests
             Assert.True(Wait.Until(() => Received() == 5));
             Assert.Equal(new object[] { "high", "high2", "high3", "mid", "low" }, received);
             Assert.Equal(5, queue.QueuePeak);
+
+            // The comparer is consistent: an item equals itself, and order flips with the sides.
+            PQueueObject older = new PQueueObject { iPriority = 5, nCount = 0 };
+            PQueueObject newer = new PQueueObject { iPriority = 5, nCount = 1 };
+            IComparer comparer = new PriorityComparer();
+            Assert.Equal(0, comparer.Compare(older, older));
+            Assert.Equal(-comparer.Compare(older, newer), comparer.Compare(newer, older));
             queue.StopQueue();
             Assert.True(queue.IsQueueStopped());
+            queue.Dispose();
+        }
+
+        [Fact]
+        public void StartingThePumpAgainLeavesOnePump()
+        {
+            CPQueueManager queue = new CPQueueManager(Consume);
+            queue.mQueueName = "PumpedTwice";
+            Assert.True(queue.PumpMessages(true));
+            Assert.True(queue.PumpMessages(true));
+            Assert.True(Wait.Until(() => 1.Equals(CPQueueManager.htThreadCnt["PumpedTwice"])));
+            Thread.Sleep(300);
+            Assert.Equal(1, CPQueueManager.htThreadCnt["PumpedTwice"]);
+            Assert.True(queue.TreadExist);
+            queue.EnqueueMessage("once", 1);
+            Assert.True(Wait.Until(() => Received() == 1));
             queue.Dispose();
         }
 
@@ -105,6 +129,7 @@ namespace EVVETIA.GEN.Tools.Tests
             Thread.Sleep(300);
             Assert.Equal(2, Received());
             Assert.True(queue.MessagePumping(true));
+            Assert.True(Wait.Until(() => Received() == 3));
             queue.EnqueueMessage("d", 0);
             Assert.True(Wait.Until(() => Received() == 4));
             Assert.Equal(new object[] { "b", "a", "c", "d" }, received);

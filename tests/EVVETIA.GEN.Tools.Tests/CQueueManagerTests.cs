@@ -56,15 +56,16 @@ namespace EVVETIA.GEN.Tools.Tests
             Assert.Equal(0, Received());
             Assert.Equal(2, queue.GetQueueCount());
 
-            // Resuming clears the flag; the next enqueue wakes the pump.
+            // Resuming wakes the pump, which delivers what was held.
             queue.StopQueue();
             queue.PumpMessages(true);
             Assert.True(queue.MessagePumping(true));
             Assert.False(queue.IsQueueStopped());
+            Assert.True(Wait.Until(() => Received() == 2));
             queue.EnqueueMessage("c");
             Assert.True(Wait.Until(() => Received() == 3));
             Assert.Equal(new object[] { "a", "b", "c" }, received);
-            Assert.Equal(3, queue.QueuePeak);
+            Assert.Equal(2, queue.QueuePeak);
 
             // ResumeQueue(true) wakes the pump by itself.
             queue.ResumeQueue(false);

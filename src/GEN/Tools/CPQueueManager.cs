@@ -20,8 +20,8 @@ namespace EVVETIA.GEN.Tools
 
 		public bool bPendingMessageToEnqueue= false;
 		/// <summary>
-		/// The pump checks this only after each wait of up to 100 ms, so a stop takes effect at the
-		/// end of the current pass.
+		/// The pump checks this only after each wait of up to PumpingRate ms, so a stop takes effect
+		/// at the end of the current pass.
 		/// </summary>
 		public volatile bool bStopThread= false;
 		private bool bThreadStarted= false;
@@ -42,6 +42,10 @@ namespace EVVETIA.GEN.Tools
 		/// 1 thread running.
 		/// </summary>
 		private static Thread PumpMsgsToConsumerThreadID= null; 
+		/// <summary>
+		/// This instance's pump; an older pump of the instance ends its loop once it is replaced.
+		/// </summary>
+		private Thread PumpThread= null;
 
 		private static System.Threading.Semaphore SemDispatchMsgs= new System.Threading.Semaphore(1,1);
 		/// <summary>
@@ -120,7 +124,6 @@ namespace EVVETIA.GEN.Tools
 					QueueName= value;
 			}
 		}
-		private ReaderWriterLockSlim slimLock= new ReaderWriterLockSlim();
 	
 		/// <summary>
 		/// Invoked from the Dequeue Function only...Must run under thread synch.
@@ -158,7 +161,8 @@ namespace EVVETIA.GEN.Tools
 		/// </summary>
 		public Object PeekMsg()
 		{
-			slimLock.EnterReadLock();
+			// The same monitor as enqueue and dequeue, so the list is not read while it changes.
+			System.Threading.Monitor.Enter(InnerList);
 			Object sData=null;
 			try
 			{
@@ -175,7 +179,7 @@ namespace EVVETIA.GEN.Tools
 			}
 			finally
 			{
-				slimLock.ExitReadLock();
+				System.Threading.Monitor.Exit(InnerList);
 			}
 			return sData;
 		}
@@ -192,23 +196,27 @@ namespace EVVETIA.GEN.Tools
 			int index;
 			try
 			{
-				if (!String.IsNullOrEmpty(QueueName))
+				lock (htThreadCnt)
 				{
-					index= 1;
-					if (htThreadCnt.Contains(QueueName))
-						index= Convert.ToInt32(htThreadCnt[QueueName])+1;
-					htThreadCnt[QueueName]= index;
+					if (!String.IsNullOrEmpty(QueueName))
+					{
+						index= 1;
+						if (htThreadCnt.Contains(QueueName))
+							index= Convert.ToInt32(htThreadCnt[QueueName])+1;
+						htThreadCnt[QueueName]= index;
+					}
 				}
 				bThreadStarted= true;
 				do
 				{
-					// The 100 ms timeout makes the loop recheck bStopThread even while no message
-					// arrives.
-					if (manualDequeueEvent.WaitOne(100))
+					// The PumpingRate timeout makes the loop recheck bStopThread even while no
+					// message arrives.
+					if (manualDequeueEvent.WaitOne(msPumpingRate))
 					{
 						// The message is handed to the consumer after the monitor is released, so
 						// enqueuers are not held up while the consumer runs.
 						Object Message= null;
+						MsgConsumerCallbackHandler Consumer= consumerCallbackHandler;
 
 						bool bMonitorEntered= false;
 						try
@@ -216,8 +224,8 @@ namespace EVVETIA.GEN.Tools
 							System.Threading.Monitor.Enter(InnerList, ref bMonitorEntered);
 
 							// When suspended or empty the dequeue event is reset. The pump then
-							// idles on 100 ms timeouts until an enqueue or ResumeQueue(true) sets
-							// it again.
+							// idles on PumpingRate timeouts until an enqueue, a resume or
+							// ResumeQueue(true) sets it again.
 							if ((InnerList.Count>0) && (!bPumpMsgsToConsumerSuspend))
 							{
 								// The peak is sampled only at dequeue, before removal, so its time
@@ -230,7 +238,7 @@ namespace EVVETIA.GEN.Tools
 
 								// With no consumer set, the message stays queued and nothing is
 								// removed.
-								if (consumerCallbackHandler!=null)
+								if (Consumer!=null)
 								{
 									manualEnqueueEvent.Reset(); // just in case someone wants to push another message into the queue....
 
@@ -251,11 +259,11 @@ namespace EVVETIA.GEN.Tools
 						if (!object.Equals(Message, null))
 						{
 							// Because the queue object doesn't know or care what the consumer is going to be doing with the message....
-							consumerCallbackHandler(Message);
+							Consumer(Message);
 							Message=null;
 						}
 					}
-				} while (!bStopThread);
+				} while (!bStopThread && PumpThread==Thread.CurrentThread);
 			}
 			catch (Exception e)
 			{
@@ -268,16 +276,20 @@ namespace EVVETIA.GEN.Tools
 			}
 			finally
 			{
-				// Runs however the loop ended, so TreadExist turns false and the per-name count
-				// drops even after an error.
-				bThreadStarted= false;
+				// Runs however the loop ended, so TreadExist turns false, unless a newer pump runs,
+				// and the per-name count drops even after an error.
+				if (PumpThread==Thread.CurrentThread)
+					bThreadStarted= false;
 				// dismantle the thread control data structure..modify header entry
-				if (!String.IsNullOrEmpty(QueueName))
+				lock (htThreadCnt)
 				{
-					if (htThreadCnt.Contains(QueueName))
+					if (!String.IsNullOrEmpty(QueueName))
 					{
-						index= Convert.ToInt32(htThreadCnt[QueueName])-1;
-						htThreadCnt[QueueName]= Math.Max(index,0);
+						if (htThreadCnt.Contains(QueueName))
+						{
+							index= Convert.ToInt32(htThreadCnt[QueueName])-1;
+							htThreadCnt[QueueName]= Math.Max(index,0);
+						}
 					}
 				}
 			}
@@ -293,10 +305,10 @@ namespace EVVETIA.GEN.Tools
 			{
 				System.Threading.Thread.Sleep(DelayMs);
 				// Cleared before the thread starts so that a stop issued earlier does not make the
-				// new pump exit at once.
+				// new pump exit at once; an older pump ends because it is no longer PumpThread.
 				bStopThread= false;
 				// Start pumping messages to an object based upon a handle to the consumer....
-				PumpMsgsToConsumerThreadID= new Thread(new ThreadStart(PumpMsgsToConsumer));
+				PumpMsgsToConsumerThreadID= PumpThread= new Thread(new ThreadStart(PumpMsgsToConsumer));
 				PumpMsgsToConsumerThreadID.IsBackground= true;
 				PumpMsgsToConsumerThreadID.Start();
 			}
@@ -313,7 +325,7 @@ namespace EVVETIA.GEN.Tools
 			{
 				bStopThread= false;
 				// Start pumping messages to an object based upon a handle to the consumer....
-				PumpMsgsToConsumerThreadID= new Thread(new ThreadStart(PumpMsgsToConsumer));
+				PumpMsgsToConsumerThreadID= PumpThread= new Thread(new ThreadStart(PumpMsgsToConsumer));
 				PumpMsgsToConsumerThreadID.IsBackground= true;
 				PumpMsgsToConsumerThreadID.Start();
 			}
@@ -367,13 +379,14 @@ namespace EVVETIA.GEN.Tools
 		{
 			try
 			{
-				// Only the flag is cleared here. The pump restarts delivery when the dequeue event
-				// is next set, by an enqueue or by ResumeQueue(true).
+				// The flag is cleared and the dequeue event set, so the pump delivers what was
+				// queued while it was suspended.
 				if (PumpMsgsToConsumerThreadID != null)
 				{
 					if (LogEvent != null)
 						LogEvent.LogMessage("QUEUE RESUMED");
 					bPumpMsgsToConsumerSuspend= false;
+					manualDequeueEvent.Set();
 				}
 			}
 			catch(Exception e)
@@ -628,7 +641,7 @@ namespace EVVETIA.GEN.Tools
 		public void Dispose()
 		{
 			StopPumpingMsgsToConsumer();
-			InnerList.Clear();
+			lock (InnerList) InnerList.Clear();
 		}
 
 		#endregion

@@ -142,12 +142,15 @@ namespace EVVETIA.GEN.Tools
             // this thread; the enqueue event is set so producers are not held.
             try
             {
-                if (!string.IsNullOrEmpty(QueueName))
+                lock (htThreadCnt)
                 {
-                    int iTCnt = 1;
-                    if (htThreadCnt.Contains(QueueName))
-                        iTCnt = Convert.ToInt32(htThreadCnt[QueueName]) + 1;
-                    htThreadCnt[QueueName] = iTCnt;
+                    if (!string.IsNullOrEmpty(QueueName))
+                    {
+                        int iTCnt = 1;
+                        if (htThreadCnt.Contains(QueueName))
+                            iTCnt = Convert.ToInt32(htThreadCnt[QueueName]) + 1;
+                        htThreadCnt[QueueName] = iTCnt;
+                    }
                 }
                     
                 bThreadStarted = true;
@@ -157,6 +160,7 @@ namespace EVVETIA.GEN.Tools
                     if (manualDequeueEvent.WaitOne())
                     {
                         Object oMsg = null;
+                        MsgConsumerCallbackHandler Consumer = MsgConsumerCallback;
                         bool bMsgAvailable = false;
                         lock (MsgQueue)
                         {
@@ -173,7 +177,7 @@ namespace EVVETIA.GEN.Tools
                                 }
                                 // Without a callback the item stays queued and the event stays
                                 // set, so the loop keeps spinning.
-                                if (MsgConsumerCallback != null)
+                                if (Consumer != null)
                                 {
                                     manualEnqueueEvent.Reset();
                                     oMsg = MsgQueue.Dequeue();
@@ -189,12 +193,13 @@ namespace EVVETIA.GEN.Tools
                         {
                             // Called outside the lock so producers, and the callback itself, can
                             // enqueue while it runs.
-                            MsgConsumerCallback(oMsg);
+                            Consumer(oMsg);
 							oMsg = null;  // free object
                         }
                     }
                     Thread.Sleep(0);
-                } while (!bStopThread);
+                    // A pump that a newer one has replaced ends here.
+                } while (!bStopThread && PumpMsgsToConsumerThreadID == Thread.CurrentThread);
             }
             catch (Exception e)
             {
@@ -206,15 +211,19 @@ namespace EVVETIA.GEN.Tools
             }
             finally
             {
-                // Runs on every exit, so TreadExist and the per-name count drop back; the count
-                // never goes below zero.
-                bThreadStarted = false;
-                if (!string.IsNullOrEmpty(QueueName))
+                // Runs on every exit, so TreadExist, unless a newer pump runs, and the per-name
+                // count drop back; the count never goes below zero.
+                if (PumpMsgsToConsumerThreadID == Thread.CurrentThread)
+                    bThreadStarted = false;
+                lock (htThreadCnt)
                 {
-                    if (htThreadCnt.Contains(QueueName))
+                    if (!string.IsNullOrEmpty(QueueName))
                     {
-                        int iTCnt = Convert.ToInt32(htThreadCnt[QueueName]) - 1;
-                        htThreadCnt[QueueName] = Math.Max(iTCnt, 0);
+                        if (htThreadCnt.Contains(QueueName))
+                        {
+                            int iTCnt = Convert.ToInt32(htThreadCnt[QueueName]) - 1;
+                            htThreadCnt[QueueName] = Math.Max(iTCnt, 0);
+                        }
                     }
                 }
 
@@ -302,9 +311,10 @@ namespace EVVETIA.GEN.Tools
                 {
                     if (LogEvent != null)
                         LogEvent.LogMessage("QUEUE RESUMED");
-                    // Clears the flag without setting the event, so delivery resumes on the next
-                    // enqueue; ResumeQueue(true) also signals.
+                    // Clears the flag and sets the event, so what was queued while suspended is
+                    // delivered.
                     bPumpMsgsToConsumerSuspend = false;
+                    manualDequeueEvent.Set();
                 }
             }
             catch (Exception e)
@@ -553,8 +563,8 @@ namespace EVVETIA.GEN.Tools
                     return false;
                 if (bStart)
                 {
-                    // Each start creates another thread without checking TreadExist, so two pumps
-                    // would share one queue.
+                    // Each start creates another thread without checking TreadExist; an older
+                    // pump ends once it wakes and finds it has been replaced.
                     StartPumpingMsgsToConsumer(DelayMs);
                 }
                 else

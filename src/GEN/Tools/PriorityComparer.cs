@@ -10,7 +10,7 @@ namespace EVVETIA.GEN.Tools
     {
         /// <summary>
         /// Lower iPriority sorts first; at equal priority larger nCount sorts first (5 before 3).
-        /// Returns 0 only when either is null.
+        /// Returns 0 when either is null, or for equal priority and equal nCount.
         /// </summary>
         int IComparer.Compare(Object x, Object y)
         {
@@ -24,6 +24,8 @@ namespace EVVETIA.GEN.Tools
                 {
                     if (a.nCount > b.nCount)
                         return -1;
+                    if (a.nCount == b.nCount)
+                        return 0;
                 }
                 return 1;
             }
