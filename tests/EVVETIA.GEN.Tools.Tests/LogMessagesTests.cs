@@ -82,6 +82,12 @@ namespace EVVETIA.GEN.Tools.Tests
             Assert.Contains(" -> SHOUT", text);
             Assert.DoesNotContain("hidden", text);
 
+            // An entry the event log refuses (here: no source) still reaches the file.
+            log.Source = "";
+            log.LogWarning("refused");
+            Assert.Contains(" -> WARNING: refused", File.ReadAllText(path));
+            log.Source = "LogMessagesTests";
+
             // Appending keeps the file; otherwise it starts again.
             log.EnableFileLoggingWithPath(path, true);
             Assert.Contains("plain", File.ReadAllText(path));
@@ -148,6 +154,12 @@ namespace EVVETIA.GEN.Tools.Tests
             Assert.StartsWith("warned", text[1]);
             Assert.Contains(":ERROR ERROR: \r\nSYMELOR CUSTOM ERROR:\r\n failed", text[2]);
             Assert.Contains(":DEBUG debugged", text[3]);
+
+            // A value that is not a boolean leaves log4net off and the event source set.
+            domain = Host.NewDomain("<add key=\"log4netEnabled\" value=\"1\" />");
+            domain.DoCallBack(() => AppDomain.CurrentDomain.SetData("source", new LogMessages("LogMessagesTests").Source));
+            Assert.Equal("LogMessagesTests", domain.GetData("source"));
+            AppDomain.Unload(domain);
 
             // Without the setting nothing is forwarded.
             MemoryAppender local = new MemoryAppender();

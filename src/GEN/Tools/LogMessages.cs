@@ -35,9 +35,9 @@ namespace EVVETIA.GEN.Tools
                 {
                     exTemp = exx;
                 }
-                // Convert.ToBoolean accepts only "True" or "False" in any case; any other value
-                // throws, and the outer catch then skips the event source setup.
-                if (!string.IsNullOrEmpty(sTemp) && Convert.ToBoolean(sTemp))
+                // Only "True" or "False", in any case, is read; any other value leaves log4net off.
+                bool bTemp;
+                if (bool.TryParse(sTemp, out bTemp) && bTemp)
                 {
                     bLog4NetEnabled = true;
                     LoggingFactory.Initialize();
@@ -71,6 +71,7 @@ namespace EVVETIA.GEN.Tools
                     // 2097152 bytes is 2 MB.
                     rkLogName.SetValue("Retention", 0);
                     rkLogName.SetValue("MaxSize", 2097152);
+                    rkLogName.Close();
                     rkTemp.Close();
                 }
                 Source = LogSource;
@@ -114,6 +115,7 @@ namespace EVVETIA.GEN.Tools
                     RegistryKey rkLogName = rkTemp.CreateSubKey(LogName);
                     rkLogName.SetValue("Retention", 0);
                     rkLogName.SetValue("MaxSize", 2097152);
+                    rkLogName.Close();
                     rkTemp.Close();
                 }
 
@@ -200,11 +202,11 @@ namespace EVVETIA.GEN.Tools
                 }
 
                 string sModule = "\r\n Module: " + Application.ExecutablePath;
-                // The same text goes to log4net, the event log and the file; an event-log failure
-                // drops the file copy, because the catch covers the whole block.
+                // The same text goes to log4net, the file and the event log; the file comes before
+                // the event log, so an event-log failure does not drop the file copy.
                 if (bLog4NetEnabled) LoggingFactory.GetLogger().Error("\r\nSYMELOR CUSTOM MESSAGE EXCEPTION:\r\n " + sMsg + "\r\n\r\nERROR DESCRIPTION: " + ex.Message + "\r\n\r\nSTACK TRACE: \r\n" + stackframes + sModule);
-                WriteEntry("\r\nSYMELOR CUSTOM MESSAGE EXCEPTION:\r\n " + sMsg + "\r\n\r\nERROR DESCRIPTION: " + ex.Message + "\r\n\r\nSTACK TRACE: \r\n" + stackframes + sModule, EventLogEntryType.Error);
                 LogToFile("ERROR: \r\nSYMELOR CUSTOM MESSAGE EXCEPTION:\r\n " + sMsg + "\r\n\r\nERROR DESCRIPTION: " + ex.Message + "\r\n\r\nSTACK TRACE: \r\n" + stackframes + sModule);
+                WriteEntry("\r\nSYMELOR CUSTOM MESSAGE EXCEPTION:\r\n " + sMsg + "\r\n\r\nERROR DESCRIPTION: " + ex.Message + "\r\n\r\nSTACK TRACE: \r\n" + stackframes + sModule, EventLogEntryType.Error);
             }
             catch (Exception ex1)
             {
@@ -245,8 +247,8 @@ namespace EVVETIA.GEN.Tools
                 string sModule = "\r\n Module: " + Application.ExecutablePath;
                 // Unlike the exception overload, an empty message is written as it is.
                 if (bLog4NetEnabled) LoggingFactory.GetLogger().Error("ERROR: \r\nSYMELOR CUSTOM ERROR:\r\n " + sMsg + "\r\n" + stackframes + sModule);
-                WriteEntry("\r\nSYMELOR CUSTOM ERROR:\r\n " + sMsg + "\r\n" + stackframes + sModule, EventLogEntryType.Error);
                 LogToFile("ERROR: \r\nSYMELOR CUSTOM ERROR:\r\n " + sMsg + "\r\n" + stackframes + sModule);
+                WriteEntry("\r\nSYMELOR CUSTOM ERROR:\r\n " + sMsg + "\r\n" + stackframes + sModule, EventLogEntryType.Error);
             }
             catch (Exception ex1)
             {
@@ -280,8 +282,8 @@ namespace EVVETIA.GEN.Tools
                     stackframes += "Method: " + st.GetFrame(i).GetMethod().Name + new string(' ', 5) + filename + linenumber + System.Environment.NewLine;
                 }
                 if (bLog4NetEnabled) LoggingFactory.GetLogger().Warn(sMsg + "\r\n\n" + stackframes);
-                WriteEntry(sMsg + "\r\n\n" + stackframes, EventLogEntryType.Warning);
                 LogToFile("WARNING: " + sMsg + "\r\n\n" + stackframes);
+                WriteEntry(sMsg + "\r\n\n" + stackframes, EventLogEntryType.Warning);
             }
             catch (Exception ex1)
             {
@@ -348,9 +350,9 @@ namespace EVVETIA.GEN.Tools
                     stackframes += "Method: " + st.GetFrame(i).GetMethod().Name + new string(' ', 5) + filename + linenumber + System.Environment.NewLine;
                 }
                 if (bLog4NetEnabled) LoggingFactory.GetLogger().Info(sMsg + "\r\n\n" + stackframes);
-                WriteEntry(sMsg + "\r\n\n" + stackframes, EventLogEntryType.Information);
                 // The file copy leaves out the stack trace that the other two targets receive.
                 LogToFile(sMsg + "\r\n\n");
+                WriteEntry(sMsg + "\r\n\n" + stackframes, EventLogEntryType.Information);
             }
             catch (Exception ex1)
             {
@@ -473,12 +475,16 @@ namespace EVVETIA.GEN.Tools
                     // A non-numeric flag makes Convert throw and the message is silently dropped.
                     if (Convert.ToInt32(flag) == 0) return;
 
-                    if (LogFile != string.Empty)
+                    // The file itself is written under the same lock as LogToFile.
+                    lock (ObjLogFileSyncAccess)
                     {
-                        StreamWriter FileObj = File.AppendText(LogFile);
-                        string sDateTime = String.Format("{0:HH}:{0:mm}:{0:ss}.{0:fff}-{0:MM}/{0:dd}/{0:yyyy}", DateTime.Now);
-                        FileObj.Write(sDateTime + " -> " + sMessage + "\r\n");
-                        FileObj.Close();
+                        if (LogFile != string.Empty)
+                        {
+                            StreamWriter FileObj = File.AppendText(LogFile);
+                            string sDateTime = String.Format("{0:HH}:{0:mm}:{0:ss}.{0:fff}-{0:MM}/{0:dd}/{0:yyyy}", DateTime.Now);
+                            FileObj.Write(sDateTime + " -> " + sMessage + "\r\n");
+                            FileObj.Close();
+                        }
                     }
                 }
             }
