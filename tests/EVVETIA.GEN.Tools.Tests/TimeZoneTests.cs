@@ -84,7 +84,7 @@ namespace EVVETIA.GEN.Tools.Tests
             TimeZoneInfo now = Zone(-5, Period(today.AddDays(-2), today.AddDays(2)), Period(today.AddDays(370), today.AddDays(375)));
             CSymelorTimeZoneInfo tz = new CSymelorTimeZoneInfo(now, 0);
             Assert.Equal(3600, tz.DSTOffsetSeconds);
-            Near(DateTime.UtcNow.AddHours(1), tz.CalculateUTCNow());
+            Near(DateTime.UtcNow, tz.CalculateUTCNow());
             Near(DateTime.UtcNow.AddHours(-4), tz.GetCurrentTimezoneDateTime());
         }
 

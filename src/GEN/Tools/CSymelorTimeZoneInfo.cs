@@ -294,18 +294,11 @@ namespace EVVETIA.GEN.Tools
         }
 
         /// <summary>
-        /// Adds a fixed one hour, not the rule's DaylightDelta, when the zone reports DST for the
-        /// current UTC instant.
+        /// The current UTC time; daylight time in the zone does not change it.
         /// </summary>
         public DateTime CalculateUTCNow()
         {
             DateTime dtUTCToday =  DateTime.UtcNow; 
-            if ( m_TimeZoneInfo != null)
-                if (m_TimeZoneInfo.SupportsDaylightSavingTime)
-                {
-                    if (m_TimeZoneInfo.IsDaylightSavingTime(dtUTCToday))
-                            dtUTCToday = dtUTCToday + this.m_tsOneHour;
-                } 
             return dtUTCToday;
         }
 
@@ -768,9 +761,15 @@ namespace EVVETIA.GEN.Tools
                     TimeZoneInfo.TransitionTime DSTEnd = adjustment.DaylightTransitionEnd;
                     if (DSTEnd.Month < DSTStart.Month)
                     {
-                        // We adjust the "real" EndDate == The month and day.
-                        DSTEnd = GetAdjustment(m_year + 1).DaylightTransitionEnd;
-                        endYear = endYear + 1;
+                        // We adjust the "real" EndDate == The month and day, when the next year
+                        // has a rule; as in SetTransitionStartEndDates, the current end stays
+                        // otherwise.
+                        TimeZoneInfo.AdjustmentRule adjust = GetAdjustment(m_year + 1);
+                        if (adjust != null)
+                        {
+                            DSTEnd = adjust.DaylightTransitionEnd;
+                            endYear = endYear + 1;
+                        }
                     }
 
                     if (DSTEnd.IsFixedDateRule)
