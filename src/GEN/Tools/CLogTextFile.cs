@@ -60,7 +60,7 @@ namespace EVVETIA.GEN.Tools
             // The streams may have been finalized first; a close that fails then is ignored.
             try
             {
-                bool bOK = Close();
+                Close();
             }
             catch
             {
@@ -79,7 +79,7 @@ namespace EVVETIA.GEN.Tools
                 }
                 else
                 {
-                    sFileDirectory = Convert.ToString(value);
+                    sFileDirectory = value;
                     if (string.Empty != sFileDirectory)
                     {
                         // A trailing backslash is appended so the name can be concatenated
@@ -100,7 +100,7 @@ namespace EVVETIA.GEN.Tools
             set
             {
                 if (null == value) sFileName = string.Empty;
-                else sFileName = Convert.ToString(value);
+                else sFileName = value;
             }
         }
 
@@ -111,7 +111,7 @@ namespace EVVETIA.GEN.Tools
             get { return iMaxFileSize; }
             set
             {
-                iMaxFileSize = Convert.ToInt32(value);
+                iMaxFileSize = value;
                 if (-1 > iMaxFileSize) iMaxFileSize = -1;
             }
         }
@@ -122,7 +122,7 @@ namespace EVVETIA.GEN.Tools
             get { return bOverwrite; }
             set
             {
-                bOverwrite = Convert.ToBoolean(value);
+                bOverwrite = value;
             }
         }
 
@@ -227,18 +227,15 @@ namespace EVVETIA.GEN.Tools
             }
 
             // Does the log is open ?
-            bool bRes = true;
             bool bReOpen = false;
 
             if (IsOpen())
             {
-                bRes = Close();
+                Close();
                 bReOpen = true;
             }
 
-            string sBackupName = string.Empty;
-
-            sBackupName = sBackupDirectory +
+            string sBackupName = sBackupDirectory +
                               sFileName + ".bak";
 
             FileInfo FileInfoOldLog = new FileInfo(sFileDirectory + sFileName);
@@ -277,7 +274,7 @@ namespace EVVETIA.GEN.Tools
             {
                 if (bReOpen)
                 {
-                    bRes = Open();
+                    Open();
                 }
             }
 
@@ -287,11 +284,8 @@ namespace EVVETIA.GEN.Tools
         // Backup the old log file
         public bool Backup()
         {
-            bool bRes = false;
             // The default backup directory is the root of drive C.
-            bRes = Backup(@"C:\");
-
-            return bRes;
+            return Backup(@"C:\");
         }
 
         // Open the log file
@@ -375,16 +369,13 @@ namespace EVVETIA.GEN.Tools
         // Backup the old log file and open a new log file
         public bool BackupAndOpen()
         {
-            bool bRes = false;
-            bRes = BackupAndOpen(@"C:\");
-            return bRes;
+            return BackupAndOpen(@"C:\");
         }
 
         // Close the log file
         public bool Close()
         {
             bool bRes = true;
-            string sInfo = string.Empty;
 
             try
             {

@@ -412,7 +412,6 @@ namespace EVVETIA.GEN.Tools
 			// this queue manager will use the log event interface of the process...
 			if (LogEventInterface!=null)
 			{
-				if (LogEvent!=null) LogEvent= null;
 				LogEvent= LogEventInterface;
 			}
 			else
@@ -439,7 +438,6 @@ namespace EVVETIA.GEN.Tools
 			// this queue manager will use the log event interface of the process...
 			if (LogEventInterface!=null)
 			{
-				if (LogEvent!=null) LogEvent= null;
 				LogEvent= LogEventInterface;
 			}
 			else
@@ -527,12 +525,7 @@ namespace EVVETIA.GEN.Tools
 					if (bMonitorEntered)
 						System.Threading.Monitor.Exit(InnerList);
 				}
-				if (!object.Equals(sData,null))
-				{
-					return sData;
-				}
-				else
-					return null;
+				return sData;
 			}
 			catch(Exception e)
 			{	
@@ -587,12 +580,7 @@ namespace EVVETIA.GEN.Tools
 					if (bMonitorEntered)
 						System.Threading.Monitor.Exit(InnerList);
 				}
-				if (!object.Equals(sData,null))
-				{
-					return sData;
-				}
-				else
-					return null;
+				return sData;
 			}
 			catch(Exception e)
 			{	
@@ -625,10 +613,7 @@ namespace EVVETIA.GEN.Tools
 			get{return LogEvent;}
 			set
 			{
-				if (value != null)
-					LogEvent= value;
-				else
-					LogEvent= null;
+				LogEvent= value;
 			}
 		}
 	

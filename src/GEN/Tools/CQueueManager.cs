@@ -47,10 +47,7 @@ namespace EVVETIA.GEN.Tools
        
         public CQueueManager(MsgConsumerCallbackHandler MessageConsumerHandler, ref LogMessages LogEventInterface)
         {
-            if (LogEventInterface != null)
-                LogEvent = LogEventInterface;
-            else
-                LogEvent = null;
+            LogEvent = LogEventInterface;
             if (MessageConsumerHandler != null)
                 MsgConsumerCallback += new MsgConsumerCallbackHandler(MessageConsumerHandler);
             else
@@ -59,10 +56,7 @@ namespace EVVETIA.GEN.Tools
         }
         public CQueueManager(MsgConsumerCallbackHandler MessageConsumerHandler, ref LogMessages LogEventInterface, bool bStartPumping, int PumpingRateCheck)
         {
-            if (LogEventInterface != null)
-                LogEvent = LogEventInterface;
-            else
-                LogEvent = null;
+            LogEvent = LogEventInterface;
             if (MessageConsumerHandler != null)
                 MsgConsumerCallback += new MsgConsumerCallbackHandler(MessageConsumerHandler);
             else
@@ -397,11 +391,7 @@ namespace EVVETIA.GEN.Tools
                     else
                         manualDequeueEvent.Reset();
                 }
-                if (!Object.Equals(oMsg, null))
-                {
-                    return oMsg;
-                }
-                return null;
+                return oMsg;
             }
             catch (Exception e)
             {
@@ -449,11 +439,7 @@ namespace EVVETIA.GEN.Tools
                     else
                         manualDequeueEvent.Reset();
                 }
-                if (!Object.Equals(oMsg, null))
-                {
-                    return oMsg;
-                }
-                return null;
+                return oMsg;
             }
             catch (Exception e)
             {
@@ -484,10 +470,7 @@ namespace EVVETIA.GEN.Tools
             get { return LogEvent; }
             set
             {
-                if (value != null)
-                    LogEvent = value;
-                else
-                    LogEvent = null;
+                LogEvent = value;
             }
         }
 

@@ -79,9 +79,8 @@ namespace EVVETIA.GEN.Tools
 		/// </summary>
 		public byte CalculateCRC8(byte poly, byte initCRC, byte[] data)
 		{
-			byte CRC = (byte)0x00;
+			byte CRC = initCRC;
 			int length = data.Length;
-			CRC = initCRC;
 			for (int cnt = 0; cnt < length; cnt++)
 			{
 				CRC ^= data[cnt];

@@ -237,7 +237,7 @@ namespace EVVETIA.GEN.Tools
             DateTime dtUTC = m_UTCEpochDateTimeReference;
             try
             {
-                TimeSpan TimeConvertedToSeconds = TimeSpan.FromSeconds(Convert.ToDouble(nbOfSecondsSince));
+                TimeSpan TimeConvertedToSeconds = TimeSpan.FromSeconds(nbOfSecondsSince);
                 dtUTC =  m_UTCEpochDateTimeReference   + TimeConvertedToSeconds;
             }
             catch (System.Exception e)
@@ -281,7 +281,7 @@ namespace EVVETIA.GEN.Tools
             DateTime dtLocal = m_UTCEpochDateTimeReference;
             try
             {
-                TimeSpan TimeConvertedToSeconds = TimeSpan.FromSeconds(Convert.ToDouble(nbOfSecondsSince));
+                TimeSpan TimeConvertedToSeconds = TimeSpan.FromSeconds(nbOfSecondsSince);
                 dtUTC =  m_UTCEpochDateTimeReference   + TimeConvertedToSeconds;
                 dtLocal = dtUTC + TimeSpan.FromSeconds(this.m_UTCOffsetSeconds);
             }
@@ -298,8 +298,7 @@ namespace EVVETIA.GEN.Tools
         /// </summary>
         public DateTime CalculateUTCNow()
         {
-            DateTime dtUTCToday =  DateTime.UtcNow; 
-            return dtUTCToday;
+            return DateTime.UtcNow;
         }
 
         /// <summary>
@@ -310,7 +309,7 @@ namespace EVVETIA.GEN.Tools
             DateTime dtUTC = m_UTCEpochDateTimeReference;
             try
             {
-                TimeSpan TimeConvertedToSeconds = TimeSpan.FromSeconds(Convert.ToDouble(nbOfSecondsSince));
+                TimeSpan TimeConvertedToSeconds = TimeSpan.FromSeconds(nbOfSecondsSince);
                 dtUTC = m_UTCEpochDateTimeReference + TimeConvertedToSeconds;
             }
             catch (System.Exception e)
@@ -329,7 +328,7 @@ namespace EVVETIA.GEN.Tools
             DateTime dtLocal = m_UTCEpochDateTimeReference;
             try
             {
-                TimeSpan TimeConvertedToSeconds = TimeSpan.FromSeconds(Convert.ToDouble(nbOfSecondsSince));
+                TimeSpan TimeConvertedToSeconds = TimeSpan.FromSeconds(nbOfSecondsSince);
                 dtUTC = m_UTCEpochDateTimeReference + TimeConvertedToSeconds;
                 dtLocal = dtUTC + TimeSpan.FromSeconds(this.m_UTCOffsetSeconds);
             }
@@ -614,8 +613,7 @@ namespace EVVETIA.GEN.Tools
             bool bRes = false;
             // Time of day and Kind are dropped, so the epoch is always midnight UTC on the given
             // date.
-            DateTime dtTmp = new DateTime(sinceDateTime.Year, sinceDateTime.Month, sinceDateTime.Day, 0, 0, 0, DateTimeKind.Utc);
-            m_UTCEpochDateTimeReference = dtTmp;
+            m_UTCEpochDateTimeReference = new DateTime(sinceDateTime.Year, sinceDateTime.Month, sinceDateTime.Day, 0, 0, 0, DateTimeKind.Utc);
             if (bRes = this.SetUTCTimeInSeconds()) if (bRes = this.SetUTCOffsetSeconds()) bRes = this.SetDSTOffsetSeconds();
             return bRes;
         }
@@ -790,9 +788,7 @@ namespace EVVETIA.GEN.Tools
 
         private DateTime GetTimezoneLocalDateTime()
         {
-            DateTime retLocaldate = DateTime.SpecifyKind(DateTime.UtcNow + m_TimeZoneInfo.BaseUtcOffset, DateTimeKind.Unspecified);
-
-            return retLocaldate;
+            return DateTime.SpecifyKind(DateTime.UtcNow + m_TimeZoneInfo.BaseUtcOffset, DateTimeKind.Unspecified);
         }
         #endregion
     }

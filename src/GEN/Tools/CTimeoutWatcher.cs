@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Threading;
 using System.Collections;
-using EVVETIA.GEN.Tools;
 
 namespace EVVETIA.GEN.Tools
 {
@@ -32,7 +31,6 @@ namespace EVVETIA.GEN.Tools
         private static object syncRoot = new object();
 
         private CTimeoutWatcher()
-            : base()
         {
             TimeoutMsgsList = new ArrayList(512);
             ListName = "Timeout Watcher";
@@ -251,9 +249,8 @@ namespace EVVETIA.GEN.Tools
                         MsgData.EndDateTime = MsgData.EndDateTime.AddSeconds(DurationUnit);
                         break;
                 }
-                MsgData.UserObj = (Object)UserObject;
-                object objTmpObject = (object)MsgData;
-                Instance.AddListMessage(objTmpObject);
+                MsgData.UserObj = UserObject;
+                Instance.AddListMessage(MsgData);
             }
             catch (Exception ex)
             {

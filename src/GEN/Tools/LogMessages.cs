@@ -26,14 +26,12 @@ namespace EVVETIA.GEN.Tools
             try
             {
                 string sTemp = "";
-                Exception exTemp;
                 try
                 {
                     sTemp = System.Configuration.ConfigurationManager.AppSettings["log4netEnabled"];
                 }
-                catch (Exception exx)
+                catch (Exception)
                 {
-                    exTemp = exx;
                 }
                 // Only "True" or "False", in any case, is read; any other value leaves log4net off.
                 bool bTemp;
@@ -50,7 +48,7 @@ namespace EVVETIA.GEN.Tools
                 rkTemp = rkTemp.OpenSubKey(@"SYSTEM\CurrentControlSet\Services\Eventlog\" + LogName);
                 if (rkTemp != null)
                 {
-                    object objDumm = rkTemp.GetValue("Retention");
+                    rkTemp.GetValue("Retention");
                     rkTemp.Close();
                 }
                 else
@@ -98,7 +96,7 @@ namespace EVVETIA.GEN.Tools
                 rkTemp = rkTemp.OpenSubKey(@"SYSTEM\CurrentControlSet\Services\Eventlog\" + LogName);
                 if (rkTemp != null)
                 {
-                    object objDumm = rkTemp.GetValue("Retention");
+                    rkTemp.GetValue("Retention");
                     rkTemp.Close();
                 }
                 else
@@ -467,8 +465,8 @@ namespace EVVETIA.GEN.Tools
                 lock (LogMessages.ObjConfigFileSyncAccess)
                 {
                     // The configuration is reread on every call, so changing EnableLogFile takes
-                    // effect without a restart; the opened config object itself is never used.
-                    System.Configuration.Configuration config = System.Configuration.ConfigurationManager.OpenExeConfiguration(Application.ExecutablePath);
+                    // effect without a restart; the opened config object itself is not kept.
+                    System.Configuration.ConfigurationManager.OpenExeConfiguration(Application.ExecutablePath);
                     System.Configuration.ConfigurationManager.RefreshSection("appSettings");
                     string flag = System.Configuration.ConfigurationManager.AppSettings["EnableLogFile"];
                     if (string.IsNullOrEmpty(flag)) return;

@@ -52,7 +52,7 @@ namespace EVVETIA.GEN.Tools {
 				// Any failure to resolve the name ends the call here with the unknown-host text,
 				// before any socket is opened.
 				strHostEntry = Dns.GetHostEntry(strPingHost);
-			} catch (Exception e) {
+			} catch (Exception) {
 				strPingMsg = msgUnknownHost + msgSpace + msgOpenBracket + strPingHost + msgCloseBracket;
 				return strPingMsg;
 			}
@@ -60,22 +60,22 @@ namespace EVVETIA.GEN.Tools {
 			// Takes the first IPv4 address, the only family the socket below can reach.
 			IPEndPoint ipLocalEndPoint = null;
 			if (!GetIPEndPoint(strHostEntry, ref ipLocalEndPoint, AddressFamily.InterNetwork)) return "No target network protocol found";
-			EndPoint epRemoteEP = (EndPoint)ipLocalEndPoint;
+			EndPoint epRemoteEP = ipLocalEndPoint;
 
 			// The local entry's first IPv4 address only seeds the endpoint that ReceiveFrom
 			// overwrites with the sender of each reply.
 			strHostEntry1 = Dns.GetHostEntry(Dns.GetHostName());
 			IPEndPoint ipLocalEndPoint2 = null;
 			if (!GetIPEndPoint(strHostEntry1, ref ipLocalEndPoint2, AddressFamily.InterNetwork)) return "No source network protocol found";
-			EndPoint epRemoteEP2 = (EndPoint)ipLocalEndPoint2;
+			EndPoint epRemoteEP2 = ipLocalEndPoint2;
 
 			int iPacketSize = 0;
 			IcmpPacket objICMPPacket = new IcmpPacket();
 			objICMPPacket.Type = ICMP_ECHO;
 			objICMPPacket.SubCode = 0;
-			objICMPPacket.CheckSum = UInt16.Parse("0");
-			objICMPPacket.Identifier = UInt16.Parse("45");
-			objICMPPacket.SequenceNumber = UInt16.Parse("0");
+			objICMPPacket.CheckSum = 0;
+			objICMPPacket.Identifier = 45;
+			objICMPPacket.SequenceNumber = 0;
 			objICMPPacket.Data = new Byte[iPingBytes];
 
 			// jam results into ICMP data portion
@@ -121,7 +121,6 @@ namespace EVVETIA.GEN.Tools {
 			// the send count.  otherwise, repeat forever, by setting that flag.
 			if (lngPingCount == 0) blnForever = true;
 
-			long lngLossPercent = 0;
 			long ldwTotalTicks = 0;
 			long lngSuccessPingReceived = 0;
 			// The min and max start at the extremes so the first reply sets both.
@@ -261,7 +260,7 @@ namespace EVVETIA.GEN.Tools {
 			EndPoint target = null;
 			// Only an IPv4 address fits the InterNetwork raw socket opened below.
 			if (GetIPEndPoint(strHostEntry, ref ipRemoteEndPoint, AddressFamily.InterNetwork)) {
-				target = (EndPoint)ipRemoteEndPoint;
+				target = ipRemoteEndPoint;
 			}
 			else {
 				return "No target network protocol found";
@@ -274,7 +273,7 @@ namespace EVVETIA.GEN.Tools {
 			IPEndPoint ipSourceEndPoint = null;
 			EndPoint source = null;
 			if (GetIPEndPoint(strHostEntry1, ref ipSourceEndPoint, AddressFamily.InterNetwork)) {
-				source = (EndPoint)ipSourceEndPoint;
+				source = ipSourceEndPoint;
 			}
 			else {
 				return "No source network protocol found";
@@ -287,9 +286,9 @@ namespace EVVETIA.GEN.Tools {
 			IcmpPacket objICMPPacket = new IcmpPacket();
 			objICMPPacket.Type = 8;
 			objICMPPacket.SubCode = 0;
-			objICMPPacket.CheckSum = ushort.Parse("0");
-			objICMPPacket.Identifier = ushort.Parse("45");
-			objICMPPacket.SequenceNumber = ushort.Parse("0");
+			objICMPPacket.CheckSum = 0;
+			objICMPPacket.Identifier = 45;
+			objICMPPacket.SequenceNumber = 0;
 			objICMPPacket.Data = new Byte[iPingBytes];
 
 			// jam results into ICMP data portion
@@ -329,7 +328,6 @@ namespace EVVETIA.GEN.Tools {
 			// the send count.  otherwise, repeat forever, by setting that flag.
 			if (lngPingCount == 0) blnForever = true;
 
-			long lngPingLost = 0;
 			long ldwTotalTicks = 0;
 			long lngPingsReceived = 0;
 			int lngMinimumReplyTime = Int32.MaxValue;    // largest signed int is 2147483647, so always overwrite it.
@@ -431,7 +429,6 @@ namespace EVVETIA.GEN.Tools {
 		//Function to convert a the ICMP class into an array of Bytes to be sent
 		//as the Ping packet
 		public static int Serialize(IcmpPacket ThisPacket, byte[] Buffer, int PacketSize, int PingData) {
-			int Cursor = 0;
 			int ArrayPos = 0;
 
 			// icmp packet
@@ -460,13 +457,11 @@ namespace EVVETIA.GEN.Tools {
 
 			if (ArrayPos != PacketSize) {
 				// failure
-				Cursor = -1;
-				return Cursor;
+				return -1;
 			}
 
 			// success
-			Cursor = ArrayPos;
-			return Cursor;
+			return ArrayPos;
 		}
 
 		/// <summary>
@@ -479,7 +474,7 @@ namespace EVVETIA.GEN.Tools {
 			int CheckSum = 0;
 			for (uint i = 0; i < BufferToChecksum.Length; i++) {
 				// Add each segment of the ICMP header
-				CheckSum += Convert.ToInt32(BufferToChecksum[i]);
+				CheckSum += BufferToChecksum[i];
 			}
 			// Take only 16 bits out of the 32 bit sum and add up the carries
 			CheckSum = (CheckSum >> 16) + (CheckSum & 0xffff);
@@ -487,8 +482,7 @@ namespace EVVETIA.GEN.Tools {
 			// One's complement the result
 			CheckSum += (CheckSum >> 16);
 
-			var x = (UInt16)(~CheckSum);
-			return x;
+			return (UInt16)(~CheckSum);
 		}
 
 

@@ -274,8 +274,6 @@ namespace EVVETIA.GEN.Tools
                 m_HardCodedInputValue[12] = 0x03;
 
                 // ** Class Initializer ** //
-                EVVETIATools keyGen = new EVVETIATools();
-
                 m_eEncryptMode = eEncryptMode.None;
                 m_EncryptionKey = null;
                 m_IncomingData = string.Empty;
@@ -544,8 +542,8 @@ namespace EVVETIA.GEN.Tools
             try
             {
 
-                    // The test input, when set, is decrypted in place of the base64 IncomingData.
-                    dataBytes = m_TestInputToDecrypt ?? Convert.FromBase64String(m_IncomingData);
+                // The test input, when set, is decrypted in place of the base64 IncomingData.
+                dataBytes = m_TestInputToDecrypt ?? Convert.FromBase64String(m_IncomingData);
 
                 keyBytes = new byte[24];
 

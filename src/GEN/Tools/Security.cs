@@ -66,8 +66,7 @@ namespace EVVETIA.GEN.Tools
                 }
                 else
                 {
-                    Exception e1 = new Exception("Cannot find Configuration file: " + pathName);
-                    throw e1;
+                    throw new Exception("Cannot find Configuration file: " + pathName);
                 }
             }
             catch (Exception e2)
@@ -111,8 +110,7 @@ namespace EVVETIA.GEN.Tools
                 }
                 else
                 {
-                    Exception e1 = new Exception("Cannot find configuration file: " + pathName);
-                    throw e1;
+                    throw new Exception("Cannot find configuration file: " + pathName);
                 }
             }
             catch (Exception e2)
