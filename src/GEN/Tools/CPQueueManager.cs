@@ -41,7 +41,7 @@ namespace EVVETIA.GEN.Tools
 		/// It acquires the thread handle to break the thread running.
 		/// 1 thread running.
 		/// </summary>
-		private static Thread PumpMsgsToConsumerThreadID= null; 
+		private static Thread PumpMsgsToConsumerThread= null; 
 		/// <summary>
 		/// This instance's pump; an older pump of the instance ends its loop once it is replaced.
 		/// </summary>
@@ -117,8 +117,8 @@ namespace EVVETIA.GEN.Tools
 			{
 				if (!String.IsNullOrEmpty(QueueName) && htThreadCnt.Contains(QueueName))
 				{
-					int index= Convert.ToInt32(htThreadCnt[QueueName]);
-					QueueName= value+": "+index.ToString();
+					int iTCnt= Convert.ToInt32(htThreadCnt[QueueName]);
+					QueueName= value+": "+iTCnt.ToString();
 				}
 				else
 					QueueName= value;
@@ -132,17 +132,17 @@ namespace EVVETIA.GEN.Tools
 		{
 			// Caller must hold the monitor on InnerList; no lock is taken here. Returns null when
 			// empty. Once the list is empty it resets nCount, so packet numbering restarts.
-			Object sData=null;
+			Object oMsg=null;
 			if (InnerList.Count>0)
 			{
-				sData= InnerList[InnerList.Count-1];
+				oMsg= InnerList[InnerList.Count-1];
 				InnerList.RemoveAt(InnerList.Count-1);
 			}
 			if (InnerList.Count==0)
 			{
 				this.nCount= 0;
 			}
-			return sData;
+			return oMsg;
 		}		
 		private uint nCount= 0;
 		private uint iTag= 0;	// Unique enqueue count for the queue object...
@@ -163,12 +163,12 @@ namespace EVVETIA.GEN.Tools
 		{
 			// The same monitor as enqueue and dequeue, so the list is not read while it changes.
 			System.Threading.Monitor.Enter(InnerList);
-			Object sData=null;
+			Object oMsg=null;
 			try
 			{
 				if (InnerList.Count>0)
 				{
-					sData= InnerList[InnerList.Count-1];
+					oMsg= InnerList[InnerList.Count-1];
 				}
 
 				// reset counter
@@ -181,7 +181,7 @@ namespace EVVETIA.GEN.Tools
 			{
 				System.Threading.Monitor.Exit(InnerList);
 			}
-			return sData;
+			return oMsg;
 		}
 
 		/// <summary>
@@ -193,17 +193,17 @@ namespace EVVETIA.GEN.Tools
 		{
 			// Runs on the pump thread until bStopThread is set. An exception thrown by the
 			// consumer also ends the loop and with it the thread.
-			int index;
+			int iTCnt;
 			try
 			{
 				lock (htThreadCnt)
 				{
 					if (!String.IsNullOrEmpty(QueueName))
 					{
-						index= 1;
+						iTCnt= 1;
 						if (htThreadCnt.Contains(QueueName))
-							index= Convert.ToInt32(htThreadCnt[QueueName])+1;
-						htThreadCnt[QueueName]= index;
+							iTCnt= Convert.ToInt32(htThreadCnt[QueueName])+1;
+						htThreadCnt[QueueName]= iTCnt;
 					}
 				}
 				bThreadStarted= true;
@@ -287,8 +287,8 @@ namespace EVVETIA.GEN.Tools
 					{
 						if (htThreadCnt.Contains(QueueName))
 						{
-							index= Convert.ToInt32(htThreadCnt[QueueName])-1;
-							htThreadCnt[QueueName]= Math.Max(index,0);
+							iTCnt= Convert.ToInt32(htThreadCnt[QueueName])-1;
+							htThreadCnt[QueueName]= Math.Max(iTCnt,0);
 						}
 					}
 				}
@@ -308,9 +308,9 @@ namespace EVVETIA.GEN.Tools
 				// new pump exit at once; an older pump ends because it is no longer PumpThread.
 				bStopThread= false;
 				// Start pumping messages to an object based upon a handle to the consumer....
-				PumpMsgsToConsumerThreadID= PumpThread= new Thread(new ThreadStart(PumpMsgsToConsumer));
-				PumpMsgsToConsumerThreadID.IsBackground= true;
-				PumpMsgsToConsumerThreadID.Start();
+				PumpMsgsToConsumerThread= PumpThread= new Thread(new ThreadStart(PumpMsgsToConsumer));
+				PumpMsgsToConsumerThread.IsBackground= true;
+				PumpMsgsToConsumerThread.Start();
 			}
 			catch(Exception e)
 			{
@@ -325,9 +325,9 @@ namespace EVVETIA.GEN.Tools
 			{
 				bStopThread= false;
 				// Start pumping messages to an object based upon a handle to the consumer....
-				PumpMsgsToConsumerThreadID= PumpThread= new Thread(new ThreadStart(PumpMsgsToConsumer));
-				PumpMsgsToConsumerThreadID.IsBackground= true;
-				PumpMsgsToConsumerThreadID.Start();
+				PumpMsgsToConsumerThread= PumpThread= new Thread(new ThreadStart(PumpMsgsToConsumer));
+				PumpMsgsToConsumerThread.IsBackground= true;
+				PumpMsgsToConsumerThread.Start();
 			}
 			catch(Exception e)
 			{
@@ -358,9 +358,9 @@ namespace EVVETIA.GEN.Tools
 		{
 			try
 			{
-				// PumpMsgsToConsumerThreadID is static, so this tests for a thread started by any
+				// PumpMsgsToConsumerThread is static, so this tests for a thread started by any
 				// instance. Until some pump has started, suspend does nothing.
-				if (PumpMsgsToConsumerThreadID != null)
+				if (PumpMsgsToConsumerThread != null)
 				{
 					// Inform Thread Pumper to return
 					if (LogEvent != null)
@@ -381,7 +381,7 @@ namespace EVVETIA.GEN.Tools
 			{
 				// The flag is cleared and the dequeue event set, so the pump delivers what was
 				// queued while it was suspended.
-				if (PumpMsgsToConsumerThreadID != null)
+				if (PumpMsgsToConsumerThread != null)
 				{
 					if (LogEvent != null)
 						LogEvent.LogMessage("QUEUE RESUMED");
@@ -494,7 +494,7 @@ namespace EVVETIA.GEN.Tools
 					return null;	
 				}
 
-				Object sData=null;
+				Object oMsg=null;
 
 				bool bMonitorEntered= false;
 				try
@@ -512,7 +512,7 @@ namespace EVVETIA.GEN.Tools
 						if (consumerCallbackHandler!=null)
 						{
 							manualEnqueueEvent.Reset();
-							sData= DequeueArrayList();
+							oMsg= DequeueArrayList();
 			
 							manualEnqueueEvent.Set();
 						}
@@ -525,7 +525,7 @@ namespace EVVETIA.GEN.Tools
 					if (bMonitorEntered)
 						System.Threading.Monitor.Exit(InnerList);
 				}
-				return sData;
+				return oMsg;
 			}
 			catch(Exception e)
 			{	
@@ -552,7 +552,7 @@ namespace EVVETIA.GEN.Tools
 					return null;	
 				}
 
-				Object sData=null;
+				Object oMsg=null;
 
 				bool bMonitorEntered= false;
 				try
@@ -568,7 +568,7 @@ namespace EVVETIA.GEN.Tools
 							QueuePeakDateTime= DateTime.Now;
 						}
 						manualEnqueueEvent.Reset();
-						sData= DequeueArrayList();
+						oMsg= DequeueArrayList();
 		
 						manualEnqueueEvent.Set();
 					}
@@ -580,7 +580,7 @@ namespace EVVETIA.GEN.Tools
 					if (bMonitorEntered)
 						System.Threading.Monitor.Exit(InnerList);
 				}
-				return sData;
+				return oMsg;
 			}
 			catch(Exception e)
 			{	

@@ -193,7 +193,7 @@ namespace EVVETIA.GEN.Tools
                     }
                     Thread.Sleep(0);
                     // A pump that a newer one has replaced ends here.
-                } while (!bStopThread && PumpMsgsToConsumerThreadID == Thread.CurrentThread);
+                } while (!bStopThread && PumpMsgsToConsumerThread == Thread.CurrentThread);
             }
             catch (Exception e)
             {
@@ -207,7 +207,7 @@ namespace EVVETIA.GEN.Tools
             {
                 // Runs on every exit, so TreadExist, unless a newer pump runs, and the per-name
                 // count drop back; the count never goes below zero.
-                if (PumpMsgsToConsumerThreadID == Thread.CurrentThread)
+                if (PumpMsgsToConsumerThread == Thread.CurrentThread)
                     bThreadStarted = false;
                 lock (htThreadCnt)
                 {
@@ -232,10 +232,10 @@ namespace EVVETIA.GEN.Tools
                 // The delay runs on the caller's thread before the pump thread exists.
                 Thread.Sleep(DelayMs);
                 bStopThread = false;
-                PumpMsgsToConsumerThreadID = new Thread(new ThreadStart(PumpMsgsToConsumer));
+                PumpMsgsToConsumerThread = new Thread(new ThreadStart(PumpMsgsToConsumer));
                 // Background, so a pump that is never stopped does not keep the process alive.
-                PumpMsgsToConsumerThreadID.IsBackground = true; //background thread
-                PumpMsgsToConsumerThreadID.Start();
+                PumpMsgsToConsumerThread.IsBackground = true; //background thread
+                PumpMsgsToConsumerThread.Start();
             }
             catch (Exception e)
             {
@@ -249,9 +249,9 @@ namespace EVVETIA.GEN.Tools
             try
             {
                 bStopThread = false;
-                PumpMsgsToConsumerThreadID = new Thread(new ThreadStart(PumpMsgsToConsumer));
-                PumpMsgsToConsumerThreadID.IsBackground = true; //background thread
-                PumpMsgsToConsumerThreadID.Start();
+                PumpMsgsToConsumerThread = new Thread(new ThreadStart(PumpMsgsToConsumer));
+                PumpMsgsToConsumerThread.IsBackground = true; //background thread
+                PumpMsgsToConsumerThread.Start();
             }
             catch (Exception e)
             {
@@ -282,7 +282,7 @@ namespace EVVETIA.GEN.Tools
         {
             try
             {
-                if (PumpMsgsToConsumerThreadID != null)
+                if (PumpMsgsToConsumerThread != null)
                 {
                     if (LogEvent != null)
                         LogEvent.LogMessage("QUEUE SUSPENDED");
@@ -301,7 +301,7 @@ namespace EVVETIA.GEN.Tools
         {
             try
             {
-                if (PumpMsgsToConsumerThreadID != null)
+                if (PumpMsgsToConsumerThread != null)
                 {
                     if (LogEvent != null)
                         LogEvent.LogMessage("QUEUE RESUMED");
@@ -320,7 +320,7 @@ namespace EVVETIA.GEN.Tools
         private static readonly Semaphore SemDispatchMsgs = new Semaphore(1, 1);
         #endregion
         
-        #region Memmber variables
+        #region Member variables
         const int INIT_MSG_QUEUE_SIZE = 512;
         /// <summary>
         /// Capacity multiplies by this when full, and 10 is the largest factor Queue allows: 512,
@@ -328,7 +328,7 @@ namespace EVVETIA.GEN.Tools
         /// </summary>
         const float QUEUE_GROWTH_FACTOR = 10f;
         LogMessages LogEvent = null;
-        Thread PumpMsgsToConsumerThreadID = null;
+        Thread PumpMsgsToConsumerThread = null;
         Queue MsgQueue = null;
         int msPumpingRate = 100; //ms
         int RunTimeMessageCnt = 0;

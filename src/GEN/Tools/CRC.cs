@@ -119,16 +119,16 @@ namespace EVVETIA.GEN.Tools
 		/// <summary>
 		/// accumulates the crc over each byte of the data
 		/// </summary>
-		/// <param name="crctt"></param>
+		/// <param name="crc"></param>
 		/// <param name="Data"></param>
 		/// <returns></returns>
-		private UInt16 accumulateCCITT_CRC16(UInt16 crctt, byte[] Data)
+		private UInt16 accumulateCCITT_CRC16(UInt16 crc, byte[] Data)
 		{
 			for (int i = 0; i < Data.Length; i++)
 			{
-				crctt = calCRC16(crctt, Data[i]);
+				crc = calCRC16(crc, Data[i]);
 			}
-			return (crctt);
+			return (crc);
 		}
         /// <summary>
         /// One byte step of the CCITT polynomial 0x1021, MSB first, done with shifts instead of a

@@ -443,7 +443,7 @@ namespace EVVETIA.GEN.Tools
                     }
                     else
                     {
-                        this.BuildFoatingDSTDate(DSTStart, m_year, 0);
+                        this.BuildFloatingDSTDate(DSTStart, m_year, 0);
                     }
 
                     //
@@ -487,7 +487,7 @@ namespace EVVETIA.GEN.Tools
                     }
                     else
                     {
-                        BuildFoatingDSTDate(DSTEnd, endYear, 1);
+                        BuildFloatingDSTDate(DSTEnd, endYear, 1);
                     }
 
                     LogToFile(String.Format("  - *** m_TransitionStartDateTime: {0} - m_TransitionEndtDateTime: {1}\r\n", this.m_TransitionStartDateTime, this.m_TransitionEndtDateTime));
@@ -542,7 +542,7 @@ namespace EVVETIA.GEN.Tools
         /// StartEnd 0 writes the start field and 1 writes the end field; any other value computes
         /// the date and discards it.
         /// </summary>
-        private bool BuildFoatingDSTDate(TimeZoneInfo.TransitionTime transition, int year, int StartEnd)
+        private bool BuildFloatingDSTDate(TimeZoneInfo.TransitionTime transition, int year, int StartEnd)
         {
             bool bRes = true;
             int nWeek = 0;
@@ -750,7 +750,7 @@ namespace EVVETIA.GEN.Tools
                     }
                     else
                     {
-                        this.BuildFoatingDSTDate(DSTStart, m_year, 0);
+                        this.BuildFloatingDSTDate(DSTStart, m_year, 0);
                     }
 
                     //
@@ -776,7 +776,7 @@ namespace EVVETIA.GEN.Tools
                     }
                     else
                     {
-                        BuildFoatingDSTDate(DSTEnd, endYear, 1);
+                        BuildFloatingDSTDate(DSTEnd, endYear, 1);
                     }
                 }
             }

@@ -260,7 +260,7 @@ namespace EVVETIA.GEN.Tools
 
         #region PRIVATE
         // private functionality...
-        Thread TimeoutMsgsListThreadID = null;
+        Thread TimeoutMsgsListThread = null;
 
         /// <summary>
         /// Provided through InitWatch; null until then.
@@ -277,7 +277,7 @@ namespace EVVETIA.GEN.Tools
         // granularity
         private eGranularity eCurGranularity = eGranularity.Minutes;
 
-        // check timeouts every iEveryMiliSecs
+        // check timeouts every CheckEvery milliseconds
         private int CheckEvery = 1000 * 60;
 
         // finalizes the watchdog functionality
@@ -288,12 +288,12 @@ namespace EVVETIA.GEN.Tools
                 bStopThread = true;
                 manualWatchListEvent.Set();
                 manualAddListEvent.Set();
-                if (TimeoutMsgsListThreadID != null)
+                if (TimeoutMsgsListThread != null)
                 {
                     // Abort also ends a thread that is blocked in its sleep, so it need not wait
                     // out a full CheckEvery interval.
-                    TimeoutMsgsListThreadID.Abort();
-                    TimeoutMsgsListThreadID = null;
+                    TimeoutMsgsListThread.Abort();
+                    TimeoutMsgsListThread = null;
                 }
             }
             catch (Exception ex)
@@ -309,9 +309,9 @@ namespace EVVETIA.GEN.Tools
             {
                 StopWatchingTimeouts();
                 bStopThread = false;
-                TimeoutMsgsListThreadID = new Thread(new ThreadStart(WatchTimeOuts));
-                TimeoutMsgsListThreadID.IsBackground = true;
-                TimeoutMsgsListThreadID.Start();
+                TimeoutMsgsListThread = new Thread(new ThreadStart(WatchTimeOuts));
+                TimeoutMsgsListThread.IsBackground = true;
+                TimeoutMsgsListThread.Start();
             }
             catch (Exception ex)
             {

@@ -25,17 +25,17 @@ namespace EVVETIA.GEN.Tools
             string LogName = string.Empty;
             try
             {
-                string sTemp = "";
+                string sLog4NetSetting = "";
                 try
                 {
-                    sTemp = System.Configuration.ConfigurationManager.AppSettings["log4netEnabled"];
+                    sLog4NetSetting = System.Configuration.ConfigurationManager.AppSettings["log4netEnabled"];
                 }
                 catch (Exception)
                 {
                 }
                 // Only "True" or "False", in any case, is read; any other value leaves log4net off.
-                bool bTemp;
-                if (bool.TryParse(sTemp, out bTemp) && bTemp)
+                bool bLog4NetSetting;
+                if (bool.TryParse(sLog4NetSetting, out bLog4NetSetting) && bLog4NetSetting)
                 {
                     bLog4NetEnabled = true;
                     LoggingFactory.Initialize();

@@ -38,7 +38,7 @@ namespace EVVETIA.GEN.Tools {
 			const int SOCKET_ERROR = -1;
 			const int ICMP_ECHO = 8;
 			iPingResult = SOCKET_ERROR;
-			IPHostEntry strHostEntry, strHostEntry1;
+			IPHostEntry hostEntry, localHostEntry;
 			int lngBytesReceived = 0;
 			int ldwStopTicks = 0;
 			int ldwStartTicks = 0;
@@ -51,23 +51,23 @@ namespace EVVETIA.GEN.Tools {
 			try {
 				// Any failure to resolve the name ends the call here with the unknown-host text,
 				// before any socket is opened.
-				strHostEntry = Dns.GetHostEntry(strPingHost);
+				hostEntry = Dns.GetHostEntry(strPingHost);
 			} catch (Exception) {
 				strPingMsg = msgUnknownHost + msgSpace + msgOpenBracket + strPingHost + msgCloseBracket;
 				return strPingMsg;
 			}
 
 			// Takes the first IPv4 address, the only family the socket below can reach.
-			IPEndPoint ipLocalEndPoint = null;
-			if (!GetIPEndPoint(strHostEntry, ref ipLocalEndPoint, AddressFamily.InterNetwork)) return "No target network protocol found";
-			EndPoint epRemoteEP = ipLocalEndPoint;
+			IPEndPoint ipRemoteEndPoint = null;
+			if (!GetIPEndPoint(hostEntry, ref ipRemoteEndPoint, AddressFamily.InterNetwork)) return "No target network protocol found";
+			EndPoint target = ipRemoteEndPoint;
 
 			// The local entry's first IPv4 address only seeds the endpoint that ReceiveFrom
 			// overwrites with the sender of each reply.
-			strHostEntry1 = Dns.GetHostEntry(Dns.GetHostName());
-			IPEndPoint ipLocalEndPoint2 = null;
-			if (!GetIPEndPoint(strHostEntry1, ref ipLocalEndPoint2, AddressFamily.InterNetwork)) return "No source network protocol found";
-			EndPoint epRemoteEP2 = ipLocalEndPoint2;
+			localHostEntry = Dns.GetHostEntry(Dns.GetHostName());
+			IPEndPoint ipSourceEndPoint = null;
+			if (!GetIPEndPoint(localHostEntry, ref ipSourceEndPoint, AddressFamily.InterNetwork)) return "No source network protocol found";
+			EndPoint source = ipSourceEndPoint;
 
 			int iPacketSize = 0;
 			IcmpPacket objICMPPacket = new IcmpPacket();
@@ -88,19 +88,19 @@ namespace EVVETIA.GEN.Tools {
 			iPacketSize = iPingBytes + 8;    // 8 is num bytes in the ICMP header
 			// One spare zero byte pads an odd-sized packet to whole 16-bit words for the checksum.
 			Byte[] bytSend = new Byte[iPacketSize + 1];
-			int Buffer;
+			int iBytes;
 
 			//Get the Bytes array representing the ICMP packet
-			Buffer = Serialize(objICMPPacket, bytSend, iPacketSize, iPingBytes);
+			iBytes = Serialize(objICMPPacket, bytSend, iPacketSize, iPingBytes);
 			// The first pass runs with the checksum at zero, because the checksum has to be
 			// computed over the packet with that field empty.
-			if (Buffer == SOCKET_ERROR) {
+			if (iBytes == SOCKET_ERROR) {
 				strPingMsg = "Error in Making Packet";
 				return strPingMsg;
 			}
 
 			//Calculate the checksum and rebuild packet
-			UInt16[] uShortBuffer = new UInt16[Convert.ToInt32(Math.Ceiling((Convert.ToDouble(Buffer) / 2)))];
+			UInt16[] uShortBuffer = new UInt16[Convert.ToInt32(Math.Ceiling((Convert.ToDouble(iBytes) / 2)))];
 			int j = 0;
 			for (int i = 0; i < uShortBuffer.Length; i++) {
 				uShortBuffer[i] = BitConverter.ToUInt16(bytSend, j);
@@ -111,8 +111,8 @@ namespace EVVETIA.GEN.Tools {
 
 			// The second pass writes the same packet again, now carrying the checksum, into a
 			// fresh buffer that is the one actually sent.
-			Buffer = Serialize(objICMPPacket, sendBuffer, iPacketSize, iPingBytes);
-			if (Buffer == SOCKET_ERROR) {
+			iBytes = Serialize(objICMPPacket, sendBuffer, iPacketSize, iPingBytes);
+			if (iBytes == SOCKET_ERROR) {
 				strPingMsg = "Error in Making Packet";
 				return strPingMsg;
 			}
@@ -143,8 +143,8 @@ namespace EVVETIA.GEN.Tools {
 				// attempt to time-out the receive function
 				ldwStartTicks = System.Environment.TickCount;    // maybe get around a code analysis warning
 				lngPingSent += 1;
-				Buffer = socket.SendTo(sendBuffer, iPacketSize, SocketFlags.None, epRemoteEP);
-				if (Buffer == SOCKET_ERROR) {
+				iBytes = socket.SendTo(sendBuffer, iPacketSize, SocketFlags.None, target);
+				if (iBytes == SOCKET_ERROR) {
 					// this code doesn't hit often, so for now just ignore the problem
 				}
 
@@ -155,7 +155,7 @@ namespace EVVETIA.GEN.Tools {
 					try {
 						// A receive timeout throws here, so a host that never answers ends up in
 						// this catch, not in the -1 check below.
-						lngBytesReceived = socket.ReceiveFrom(ReceiveBuffer, 65535, SocketFlags.None, ref epRemoteEP2);
+						lngBytesReceived = socket.ReceiveFrom(ReceiveBuffer, 65535, SocketFlags.None, ref source);
 					} catch {
 						strPingMsg = strPingMsg + msgUnableToFindHost + msgSpace + msgOpenBracket + strPingHost + msgCloseBracket;
 						blnReceivedMatch = false;
@@ -237,7 +237,7 @@ namespace EVVETIA.GEN.Tools {
 		/// <param name="lngPingCount">Express the number of pings to send. Anything less than one means forever</param>
 		/// <param name="lngPingTimeout">Specifies how long to wait for a reply to each successful send</param>
 		public string PingHost(string strPingHost, int iPingBytes, uint lngPingCount, uint lngPingTimeout) {
-			IPHostEntry strHostEntry, strHostEntry1;
+			IPHostEntry hostEntry, localHostEntry;
 			int lngBytesReceived = 0;
 			int ldwStopTicks = 0;
 			int ldwStartTicks = 0;
@@ -249,7 +249,7 @@ namespace EVVETIA.GEN.Tools {
 
 			//Check that a host name was passed
 			try {
-				strHostEntry = Dns.GetHostEntry(strPingHost);
+				hostEntry = Dns.GetHostEntry(strPingHost);
 			} catch (Exception) {
 				strPingMsg = msgUnknownHost + msgSpace + msgOpenBracket + strPingHost + msgCloseBracket;
 				return strPingMsg;
@@ -259,7 +259,7 @@ namespace EVVETIA.GEN.Tools {
 			IPEndPoint ipRemoteEndPoint = null;
 			EndPoint target = null;
 			// Only an IPv4 address fits the InterNetwork raw socket opened below.
-			if (GetIPEndPoint(strHostEntry, ref ipRemoteEndPoint, AddressFamily.InterNetwork)) {
+			if (GetIPEndPoint(hostEntry, ref ipRemoteEndPoint, AddressFamily.InterNetwork)) {
 				target = ipRemoteEndPoint;
 			}
 			else {
@@ -269,10 +269,10 @@ namespace EVVETIA.GEN.Tools {
 			// PACKAGE OUTPUT SOURCE HOST DATA 
 			// Net.Dns.GetHostName()  returns the host name for the local computer.
 			// Net.Dns.GetHostEntry() returns the Internet host information for the specified host.
-			strHostEntry1 = Dns.GetHostEntry(Dns.GetHostName());
+			localHostEntry = Dns.GetHostEntry(Dns.GetHostName());
 			IPEndPoint ipSourceEndPoint = null;
 			EndPoint source = null;
-			if (GetIPEndPoint(strHostEntry1, ref ipSourceEndPoint, AddressFamily.InterNetwork)) {
+			if (GetIPEndPoint(localHostEntry, ref ipSourceEndPoint, AddressFamily.InterNetwork)) {
 				source = ipSourceEndPoint;
 			}
 			else {
@@ -299,17 +299,17 @@ namespace EVVETIA.GEN.Tools {
 			iPacketSize = iPingBytes + 8;    // 8 is num bytes in the ICMP header
 			// One spare zero byte pads an odd-sized packet to whole 16-bit words for the checksum.
 			Byte[] bytSend = new Byte[iPacketSize + 1];
-			int Buffer;
+			int iBytes;
 
 			//Get the Bytes array representing the ICMP packet
-			Buffer = Serialize(objICMPPacket, bytSend, iPacketSize, iPingBytes);
-			if (Buffer == -1) {
+			iBytes = Serialize(objICMPPacket, bytSend, iPacketSize, iPingBytes);
+			if (iBytes == -1) {
 				strPingMsg = "Error in Making Packet";
 				return strPingMsg;
 			}
 
 			//Calculate the checksum and rebuild packet, starting by building array
-			UInt16[] uShortBuffer = new UInt16[Convert.ToInt32(Math.Ceiling((Convert.ToDouble(Buffer) / 2)))];
+			UInt16[] uShortBuffer = new UInt16[Convert.ToInt32(Math.Ceiling((Convert.ToDouble(iBytes) / 2)))];
 			int j = 0;
 			for (uint i = 0; i < uShortBuffer.Length; i++) {
 				uShortBuffer[i] = BitConverter.ToUInt16(bytSend, j);
@@ -318,8 +318,8 @@ namespace EVVETIA.GEN.Tools {
 			objICMPPacket.CheckSum = CheckSum(uShortBuffer);
 			Byte[] sendBuffer = new Byte[iPacketSize];
 
-			Buffer = Serialize(objICMPPacket, sendBuffer, iPacketSize, iPingBytes);
-			if (Buffer == -1) {
+			iBytes = Serialize(objICMPPacket, sendBuffer, iPacketSize, iPingBytes);
+			if (iBytes == -1) {
 				strPingMsg = "Error in Making Packet";
 				return strPingMsg;
 			}
@@ -347,8 +347,8 @@ namespace EVVETIA.GEN.Tools {
 				// attempt to time-out the receive function
 				ldwStartTicks = System.Environment.TickCount;    // maybe get around a code analysis warning
 				lngPingSent += 1;
-				Buffer = Sender.SendTo(sendBuffer, iPacketSize, SocketFlags.None, target);
-				if (Buffer == -1) {
+				iBytes = Sender.SendTo(sendBuffer, iPacketSize, SocketFlags.None, target);
+				if (iBytes == -1) {
 					// this code doesn't hit often, so for now just ignore the problem
 				}
 
